@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Text;
 using System.Data;
 using Oracle.DataAccess.Client;
@@ -21,7 +20,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
             Basics.DataAccess.IDBTransaction dbTran = null;
             try
             {
-                dbTran = Basics.DataAccess.ClsDbFactory.CreateDBTransaction(Basics.DataAccess.DataBaseType.OracleDefault, Basics.DataAccess.DataManager.ConnectionString);
+                dbTran = Basics.DataAccess.ClsDbFactory.CreateDBTransaction(Basics.DataAccess.DataBaseType.Oracle, Basics.DataAccess.DataManager.ConnectionString);
                 dbTran.Connect();
                 OracleParameter[] sqlParams = new OracleParameter[] {
 					new OracleParameter("in_AccountID", OracleDbType.Int32, user.AccountID, ParameterDirection.Input),
@@ -47,15 +46,15 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
 
                 ServiceResultEntity result = new ServiceResultEntity();
                 // An empty result counts the same as no result: a missing DataSet, no tables, or a
-                // first table with zero rows all give NoResult with Data left unset.
+                // first table with zero rows all give NoData with Data left unset.
                 if (queryDataSet == null || queryDataSet.Tables.Count == 0 || queryDataSet.Tables[0].Rows.Count == 0)
                 {
-                    result.Status = ServiceResultStatus.NoResult;
+                    result.Status = ServiceResultStatus.NoData;
                     return result;
                 }
                 else
                 {
-                    // The commit only runs when rows came back. On the NoResult path the
+                    // The commit only runs when rows came back. On the NoData path the
                     // transaction is not committed and is only disconnected in the finally block.
                     dbTran.Commit();
                     result.Data = queryDataSet;
@@ -86,7 +85,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
             Basics.DataAccess.IDBConnection db = null;
             try
             {
-                db = Basics.DataAccess.ClsDbFactory.CreateDBConnection(Basics.DataAccess.DataBaseType.OracleDefault, Basics.DataAccess.DataManager.ConnectionString);
+                db = Basics.DataAccess.ClsDbFactory.CreateDBConnection(Basics.DataAccess.DataBaseType.Oracle, Basics.DataAccess.DataManager.ConnectionString);
                 List<OracleParameter> parameters = new List<OracleParameter>();
 
                 // The parameter list starts empty and is filled in the order the SQL builder
@@ -96,10 +95,10 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
                 DataTable queryDt = db.GetSqlResultToDt(sqlBuilder.ToString(), parameters.ToArray());
 
                 ServiceResultEntity result = new ServiceResultEntity();
-                // A null table and a table with zero rows are both reported as NoResult.
+                // A null table and a table with zero rows are both reported as NoData.
                 if (queryDt == null || queryDt.Rows.Count == 0)
                 {
-                    result.Status = ServiceResultStatus.NoResult;
+                    result.Status = ServiceResultStatus.NoData;
                     return result;
                 }
                 else
@@ -269,7 +268,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
             {
                 // The same pattern as the summary: placeholders and parameters are appended in
                 // step, starting with AccountID.
-                db = Basics.DataAccess.ClsDbFactory.CreateDBConnection(Basics.DataAccess.DataBaseType.OracleDefault, Basics.DataAccess.DataManager.ConnectionString);
+                db = Basics.DataAccess.ClsDbFactory.CreateDBConnection(Basics.DataAccess.DataBaseType.Oracle, Basics.DataAccess.DataManager.ConnectionString);
                 List<OracleParameter> parameters = new List<OracleParameter>();
                 StringBuilder sqlBuilder = new StringBuilder(GetRPT030101ISQL(user, se, ref parameters));
                 DataTable queryDt = db.GetSqlResultToDt(sqlBuilder.ToString(), parameters.ToArray());
@@ -277,7 +276,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
                 ServiceResultEntity result = new ServiceResultEntity();
                 if (queryDt == null || queryDt.Rows.Count == 0)
                 {
-                    result.Status = ServiceResultStatus.NoResult;
+                    result.Status = ServiceResultStatus.NoData;
                     return result;
                 }
                 else
@@ -394,7 +393,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
             Basics.DataAccess.IDBConnection db = null;
             try
             {
-                db = Basics.DataAccess.ClsDbFactory.CreateDBConnection(Basics.DataAccess.DataBaseType.OracleDefault, Basics.DataAccess.DataManager.ConnectionString);
+                db = Basics.DataAccess.ClsDbFactory.CreateDBConnection(Basics.DataAccess.DataBaseType.Oracle, Basics.DataAccess.DataManager.ConnectionString);
                 List<OracleParameter> parameters = new List<OracleParameter>();
 
                 StringBuilder sqlBuilder = new StringBuilder(GetRPT030102SSQL(user, se, ref parameters));
@@ -403,7 +402,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
                 ServiceResultEntity result = new ServiceResultEntity();
                 if (queryDt == null || queryDt.Rows.Count == 0)
                 {
-                    result.Status = ServiceResultStatus.NoResult;
+                    result.Status = ServiceResultStatus.NoData;
                     return result;
                 }
                 else

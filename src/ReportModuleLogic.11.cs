@@ -1,16 +1,13 @@
 using System;
 using System.Data;
 using System.Collections.Generic;
-using System.Data.Common;
 
-using Oracle.DataAccess;
 using Oracle.DataAccess.Client;
 
 using System.Text;
 using Brisalin.LANLEVO.PRD.Basics.DataAccess;
-using Brisalin.LANLEVO.PRD.Basics.DataAccess.InterfaceTran;
 using Brisalin.LANLEVO.PRD.WCF.DataModels;
-using Brisalin.LANLEVO.PRD.Basics.BaseResources;
+using Constant = Brisalin.LANLEVO.PRD.Basics.BaseResources.Constant;
 using Brisalin.LANLEVO.PRD.Service.DataModels;
 
 namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic

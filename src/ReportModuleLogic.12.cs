@@ -247,7 +247,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
         }
 
         /// <summary>
-        /// Runs the barcode-level detail query. It returns a NonData status with no DataSet when
+        /// Runs the barcode-level detail query. It returns a NoData status with no DataSet when
         /// nothing matches, and otherwise returns a single table. The connection is closed in
         /// finally on both paths.
         /// </summary>
@@ -265,7 +265,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
 
                 if (dt == null || dt.Rows.Count == 0)
                 {
-                    srt.Status = Basics.BaseResources.Constant.ServiceResultStatus.NonData;
+                    srt.Status = Basics.BaseResources.Constant.ServiceResultStatus.NoData;
                     return srt;
                 }
 
@@ -481,7 +481,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
         #region "入库统计分析"
         /// <summary>
         /// Runs the storage-entry analysis query and wraps the rows the same way as the detail
-        /// method: a NonData status when the result is empty, and the table in a new DataSet
+        /// method: a NoData status when the result is empty, and the table in a new DataSet
         /// otherwise.
         /// </summary>
         public static ServiceResultEntity GetRPT030104SData(SUserInfo user, RPT030104_SE se)
@@ -498,7 +498,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
                 ServiceResultEntity srt = new ServiceResultEntity();
                 if (dt == null || dt.Rows.Count == 0)
                 {
-                    srt.Status = Basics.BaseResources.Constant.ServiceResultStatus.NonData;
+                    srt.Status = Basics.BaseResources.Constant.ServiceResultStatus.NoData;
                     return srt;
                 }
                 srt.Data = new DataSet();

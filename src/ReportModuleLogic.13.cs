@@ -1,13 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Text;
 using Brisalin.LANLEVO.PRD.Basics.BaseResources.Constant;
 using Brisalin.LANLEVO.PRD.Basics.DataAccess;
 using Brisalin.LANLEVO.PRD.Service.DataModels;
 using Brisalin.LANLEVO.PRD.WCF.DataModels;
 using Oracle.DataAccess.Client;
-using Brisalin.LANLEVO.PRD.Basics.BaseResources.Utilities;
 
 namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
 {
@@ -183,7 +181,7 @@ Remarks,
             IDBConnection db = null;
             try
             {
-                db = ClsDbFactory.CreateDBConnection(DataBaseType.ORACLE, DataManager.ConnectionString);
+                db = ClsDbFactory.CreateDBConnection(DataBaseType.Oracle, DataManager.ConnectionString);
                 List<OracleParameter> parameters = new List<OracleParameter>();
                 StringBuilder str = new StringBuilder(GetRPT030104ISQL(user, se,ref parameters));
 
@@ -406,7 +404,7 @@ where 1=1 and
             IDBConnection db = null;
             try
             {
-                db = ClsDbFactory.CreateDBConnection(DataBaseType.ORACLE, DataManager.ConnectionString);
+                db = ClsDbFactory.CreateDBConnection(DataBaseType.Oracle, DataManager.ConnectionString);
                 List<OracleParameter> parameters=new List<OracleParameter>();
                 StringBuilder str = new StringBuilder(GetRPT030104USQL(user, se, ref parameters));
 
@@ -630,7 +628,7 @@ temp where 1=1 and
             IDBConnection db = null;
             try
             {
-                db = ClsDbFactory.CreateDBConnection(DataBaseType.ORACLE, DataManager.ConnectionString); 
+                db = ClsDbFactory.CreateDBConnection(DataBaseType.Oracle, DataManager.ConnectionString); 
                 List<OracleParameter> p= new List<OracleParameter>();
                 string str = GetRPT030107SSQL(user, se,ref p);
 

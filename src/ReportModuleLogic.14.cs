@@ -9,7 +9,6 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
     using System.Data;
     using System.Collections.Generic;
     using System.Text;
-    using Brisalin.LANLEVO.PRD.Basics.Utilities;
 
     /// <summary>
     /// [报表管理]业务处理类
@@ -275,11 +274,11 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
                 #region 查询,返回结果
                 DataTable dt = dbConn.GetSqlResultToDt(sqlStr.ToString(), parameters.ToArray());
                 ServiceResultEntity meResult = new ServiceResultEntity();
-                // An empty result returns only the NoDateFind status, and Data stays unset.
+                // An empty result returns only the NoData status, and Data stays unset.
                 // Callers have to check the status before reading Data.
                 if (dt == null || dt.Rows.Count == 0)
                 {
-                    meResult.Status = ServiceResultStatus.NoDateFind;
+                    meResult.Status = ServiceResultStatus.NoData;
                     return meResult;
                 }
                 meResult.Data = new DataSet();
@@ -633,7 +632,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
                 ServiceResultEntity meResult = new ServiceResultEntity();
                 if (dt == null || dt.Rows.Count == 0)
                 {
-                    meResult.Status = ServiceResultStatus.NoDateFind;
+                    meResult.Status = ServiceResultStatus.NoData;
                     return meResult;
                 }
                 meResult.Data = new DataSet();
@@ -677,7 +676,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
                 ServiceResultEntity meResult = new ServiceResultEntity();
                 if (dt == null || dt.Rows.Count == 0)
                 {
-                    meResult.Status = ServiceResultStatus.NoDateFind;
+                    meResult.Status = ServiceResultStatus.NoData;
                     return meResult;
                 }
                 meResult.Data = new DataSet();

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Text;
 using System.Data;
 using Brisalin.LANLEVO.PRD.Basics.DataAccess;
@@ -22,7 +21,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
             IDBConnection sqlConn = null;
             try
             {
-                sqlConn = ClsDbFactory.CreateDBConnection(DataManager.ConnectionString);
+                sqlConn = ClsDbFactory.CreateDBConnection(DataBaseType.Oracle, DataManager.ConnectionString);
                 var parameters = new List<OracleParameter>();
                 // The builder returns the SQL text and also appends every bind value to this list,
                 // so the text and the list must always come from the same call.
@@ -322,7 +321,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
             IDBConnection sqlConn = null;
             try
             {
-                sqlConn = ClsDbFactory.CreateDBConnection(DataManager.ConnectionString);
+                sqlConn = ClsDbFactory.CreateDBConnection(DataBaseType.Oracle, DataManager.ConnectionString);
 
                 OracleParameter[] parameters =  new OracleParameter[]
 										{
@@ -364,7 +363,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
             IDBTransaction sqlTran = null;
             try
             {
-                sqlTran = ClsDbFactory.CreateDBTransaction(DataManager.ConnectionString);
+                sqlTran = ClsDbFactory.CreateDBTransaction(DataBaseType.Oracle, DataManager.ConnectionString);
                 sqlTran.Connect();
                 // The names match the stored procedure's arguments. out_data is a ref cursor that
                 // becomes the first table of the returned DataSet.
@@ -415,7 +414,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
             IDBConnection sqlConn = null;
             try
             {
-                sqlConn = ClsDbFactory.CreateDBConnection(DataManager.ConnectionString);
+                sqlConn = ClsDbFactory.CreateDBConnection(DataBaseType.Oracle, DataManager.ConnectionString);
                 // The procedure returns two cursors, out_rptSResult and out_rptTresult. These are
                 // expected as separate tables in the DataSet, in that order.
                 OracleParameter[] parameters = new OracleParameter[]
@@ -459,7 +458,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
             IDBConnection sqlConn = null;
             try
             {
-                sqlConn = ClsDbFactory.CreateDBConnection(DataManager.ConnectionString);
+                sqlConn = ClsDbFactory.CreateDBConnection(DataBaseType.Oracle, DataManager.ConnectionString);
                 // wm_concat joins the source and target procedure IDs of each report procedure
                 // into one comma-separated string. Type 'A0001' is labelled 出窑统计, and every other
                 // type is labelled 质量统计. Only active rows (ValueFlag=1) for the caller's account
@@ -502,7 +501,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
             try
             {
 
-                sqlConn = ClsDbFactory.CreateDBConnection(DataManager.ConnectionString);
+                sqlConn = ClsDbFactory.CreateDBConnection(DataBaseType.Oracle, DataManager.ConnectionString);
                 string rsql = string.Empty;
                 List<OracleParameter> parameters = new List<OracleParameter>();
                 // A pValue of 1 returns every kiln in the account. A pValue of 0 returns only
@@ -554,7 +553,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
             try
             {
 
-                sqlConn = ClsDbFactory.CreateDBConnection(DataManager.ConnectionString);
+                sqlConn = ClsDbFactory.CreateDBConnection(DataBaseType.Oracle, DataManager.ConnectionString);
                 string rsql = string.Empty;
                 List<OracleParameter> parameters = new List<OracleParameter>();
 

@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Text;
 using System.Data;
 using Brisalin.LANLEVO.PRD.Basics.DataAccess;
 using Brisalin.LANLEVO.PRD.Service.DataModels;
 using Brisalin.LANLEVO.PRD.Basics.BaseResources.Entities;
-using Brisalin.IsoftS.Framework.Utilities.EntLibEx.Utilities;
 using Oracle.DataAccess.Client;
 using Brisalin.LANLEVO.PRD.WCF.DataModels;
 using Brisalin.LANLEVO.PRD.Basics.BaseResources.Constant;
@@ -50,17 +48,17 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
                 List<OracleParameter> parameterList = new List<OracleParameter>();
                 parameterList.Add(new OracleParameter(":AccountID", OracleDbType.Decimal, user.AccountID, System.Data.ParameterDirection.Input));
                 // A null line id binds as null, and the equality test then matches no rows, so the
-                // result status is NoneRecord.
+                // result status is NoData.
                 parameterList.Add(new OracleParameter(":ProductionLineID", OracleDbType.Decimal,RptProductionLineID, System.Data.ParameterDirection.Input));
     
                 var dt = connection.GetSqlResultToDt(sql.ToString(), parameterList.ToArray());
 
                 ServiceResultEntity serviceResultEntity = new ServiceResultEntity();
-                // An empty result sets NoneRecord and leaves Data null. Callers must check Status
+                // An empty result sets NoData and leaves Data null. Callers must check Status
                 // before reading Data.
                 if (dt == null || dt.Rows.Count == 0)
                 {
-                    serviceResultEntity.Status = ServiceResultStatus.NoneRecord;
+                    serviceResultEntity.Status = ServiceResultStatus.NoData;
                     return serviceResultEntity;
                 }
 
@@ -130,7 +128,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
                 ServiceResultEntity serviceResultEntity = new ServiceResultEntity();
                
                 // Unlike the other queries here, an empty result leaves Status at its default and
-                // Data null, without setting NoneRecord.
+                // Data null, without setting NoData.
                 if (dt == null || dt.Rows.Count == 0)
                 {                    
                     return serviceResultEntity;
@@ -196,7 +194,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
                 // Only the first table is used. Rows from any other cursor are ignored.
                 if (ds == null || ds.Tables[0].Rows.Count == 0)
                 {
-                    serviceResultEntity.Status = ServiceResultStatus.NoneRecord;
+                    serviceResultEntity.Status = ServiceResultStatus.NoData;
                     return serviceResultEntity;
                 }
 
@@ -247,7 +245,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
                 ServiceResultEntity serviceResultEntity = new ServiceResultEntity();
                 if (dt == null || dt.Rows.Count == 0)
                 {
-                    serviceResultEntity.Status = ServiceResultStatus.NoneRecord;
+                    serviceResultEntity.Status = ServiceResultStatus.NoData;
                     return serviceResultEntity;
                 }
 
@@ -406,7 +404,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
                 ServiceResultEntity serviceResultEntity = new ServiceResultEntity();
                 if (dt == null || dt.Rows.Count == 0)
                 {
-                    serviceResultEntity.Status = ServiceResultStatus.NoneRecord;
+                    serviceResultEntity.Status = ServiceResultStatus.NoData;
                     return serviceResultEntity;
                 }
 
@@ -471,10 +469,10 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
                 var dt = connection.GetSqlResultToDt(sql.ToString(), parameters.ToArray());
 
                 ServiceResultEntity serviceResultEntity = new ServiceResultEntity();
-                // An empty result sets NoneRecord and leaves Data null.
+                // An empty result sets NoData and leaves Data null.
                 if (dt == null || dt.Rows.Count == 0)
                 {
-                    serviceResultEntity.Status = ServiceResultStatus.NoneRecord;
+                    serviceResultEntity.Status = ServiceResultStatus.NoData;
                     return serviceResultEntity;
                 }
 

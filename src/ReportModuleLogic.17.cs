@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Linq;
 using System.Text;
 using Brisalin.LANLEVO.PRD.Basics.DataAccess;
 using Brisalin.LANLEVO.PRD.Service.DataModels;
@@ -17,7 +16,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
     /// Builds and runs the report queries. Every query is limited to the caller's AccountID, and
     /// every optional filter is added only when its search value is non-empty or has a value.
     /// </summary>
-    public class ReportModuleLogic
+    public partial class ReportModuleLogic
     {
         #region 1.6.2毛坯质量检测和返修统计
         /// <summary>
@@ -396,7 +395,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
             try
             {
                 //开连接
-                dbHelper = ClsDbFactory.CreateDBConnection(DataBaseType.Oralce, DataManager.ConnectionString);
+                dbHelper = ClsDbFactory.CreateDBConnection(DataBaseType.Oracle, DataManager.ConnectionString);
 
                 //查询数据
                 List<OracleParameter> parameters = new List<OracleParameter>();
@@ -412,7 +411,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
                 // must check Status before reading Data.
                 if (dt == null || dt.Rows.Count == 0)
                 {
-                    result.Status = ServiceResultStatus.EmptyResult;
+                    result.Status = ServiceResultStatus.NoData;
                     return result;
                 }
                 result.Data = new DataSet();
@@ -727,7 +726,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
         {
             // Created before the try, so a failure here propagates without reaching the finally
             // block.
-            IDBConnection dbHelper = ClsDbFactory.CreateDBConnection(DataBaseType.Oralce, DataManager.ConnectionString);
+            IDBConnection dbHelper = ClsDbFactory.CreateDBConnection(DataBaseType.Oracle, DataManager.ConnectionString);
             try
             {
                 // Opened explicitly before the stored procedure runs. The finally block closes it
@@ -745,10 +744,10 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
 
                 ServiceResultEntity serviceResult = new ServiceResultEntity();
                 // This assumes the DataSet holds at least one table whenever it is not null. If it
-                // held none, Tables[0] would throw instead of yielding EmptyResult.
+                // held none, Tables[0] would throw instead of yielding NoData.
                 if (ds == null || ds.Tables[0].Rows.Count == 0)
                 {
-                    serviceResult.Status = ServiceResultStatus.EmptyResult;
+                    serviceResult.Status = ServiceResultStatus.NoData;
                     return serviceResult;
                 }
                 serviceResult.Data = new DataSet();

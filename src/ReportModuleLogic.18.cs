@@ -3,17 +3,15 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
     using System;
     using System.Collections.Generic;
     using System.Data;
-    using System.Linq;
     using System.Text;
 
     using Brisalin.LANLEVO.PRD.Basics.BaseResources.Constant;
     using Brisalin.LANLEVO.PRD.Basics.DataAccess;
-    using Brisalin.LANLEVO.PRD.Basics.Utilities;
     using Brisalin.LANLEVO.PRD.Service.DataModels;
     using Brisalin.LANLEVO.PRD.WCF.DataModels;
 
     using Oracle.DataAccess.Client;
-    public class ReportModuleLogic
+    public partial class ReportModuleLogic
     {
         /// <summary>
         /// 根据窑车条码获取窑车明细
@@ -43,7 +41,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
                 // returns both tables.
                 if (dset == null || dset.Tables[0].Rows.Count == 0)
                 {
-                    result.Status = ServiceResultStatus.NoDataFound;
+                    result.Status = ServiceResultStatus.NoData;
                     return result;
                 }
                 // Copies the tables into a new DataSet, because a DataTable can belong to only one
@@ -92,7 +90,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
                 ServiceResultEntity result = new ServiceResultEntity();
                 if (dt == null || dt.Rows.Count == 0)
                 {
-                    result.Status = ServiceResultStatus.NoDataFound;
+                    result.Status = ServiceResultStatus.NoData;
                     return result;
                 }
 
@@ -355,7 +353,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
                 // deliver and repair results are discarded.
                 if (dset == null || dset.Tables.Count == 0 || dset.Tables[0].Rows.Count == 0)
                 {
-                    result.Status = ServiceResultStatus.NoDataFound;
+                    result.Status = ServiceResultStatus.NoData;
                     return result;
                 }
                 // The new DataSet is at once replaced by the procedure's own DataSet, which is
@@ -408,7 +406,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
                 ServiceResultEntity result = new ServiceResultEntity();
                 if (dset == null || dset.Tables.Count == 0 || dset.Tables[0].Rows.Count == 0)
                 {
-                    result.Status = ServiceResultStatus.NoDataFound;
+                    result.Status = ServiceResultStatus.NoData;
                     return result;
                 }
                 result.Data = new System.Data.DataSet();
@@ -472,7 +470,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
                 ServiceResultEntity result = new ServiceResultEntity();
                 if (dset == null || dset.Tables.Count == 0 || dset.Tables[0].Rows.Count == 0)
                 {
-                    result.Status = ServiceResultStatus.NoDataFound;
+                    result.Status = ServiceResultStatus.NoData;
                     return result;
                 }
                 result.Data = dset;

@@ -1,6 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Text;
 using Oracle.DataAccess.Client;
 using System.Data;
@@ -69,7 +67,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
             }
         }
         /// <summary>
-        /// Returns status NoResult, with Data left unset, when the query gives no rows. Otherwise
+        /// Returns status NoData, with Data left unset, when the query gives no rows. Otherwise
         /// Data holds a single table.
         /// </summary>
         public static ServiceResultEntity GetRPT080106IData(SUserInfo user, CelsiusRecordEntity se)
@@ -84,7 +82,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
                 ServiceResultEntity result = new ServiceResultEntity();
                 if (cr_dtable == null || cr_dtable.Rows.Count == 0)
                 {
-                    result.Status = ServiceResultStatus.NoResult;
+                    result.Status = ServiceResultStatus.NoData;
                     return result;
                 }
                 result.Data = new DataSet();
@@ -173,7 +171,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
                 ServiceResultEntity result = new ServiceResultEntity();
                 if (cr_dtable == null || cr_dtable.Rows.Count == 0)
                 {
-                    result.Status = ServiceResultStatus.NoResult;
+                    result.Status = ServiceResultStatus.NoData;
                     return result;
                 }
                 result.Data = new DataSet();
@@ -596,7 +594,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
                 ServiceResultEntity result = new ServiceResultEntity();
                 if (cr_dtable == null || cr_dtable.Rows.Count == 0)
                 {
-                    result.Status = ServiceResultStatus.NoResult;
+                    result.Status = ServiceResultStatus.NoData;
                     return result;
                 }
                 result.Data = new DataSet();

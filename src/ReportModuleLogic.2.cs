@@ -1,22 +1,12 @@
-using Brisalin.LANLEVO.PRD.Basics.BaseResources;
 using Brisalin.LANLEVO.PRD.Basics.BaseResources.Constant;
-using Brisalin.LANLEVO.PRD.Basics.BaseResources.Extension;
 using Brisalin.LANLEVO.PRD.Basics.DataAccess;
-using Brisalin.LANLEVO.PRD.Basics.Utilities;
 using Brisalin.LANLEVO.PRD.Service.DataModels;
-using Brisalin.LANLEVO.PRD.Service.DataModels.Filter;
-using Brisalin.LANLEVO.PRD.Service.MethodLogic;
-using Brisalin.LANLEVO.PRD.Service.ProceduresLogic;
-using Brisalin.LANLEVO.PRD.Service.VerificationLogic;
 using Brisalin.LANLEVO.PRD.WCF.DataModels;
 using Oracle.DataAccess.Client;
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Linq;
-using System.Security.AccessControl;
 using System.Text;
-using Brisalin.LANLEVO.PRD.Service.DataModels.Models;
 
 namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
 {
@@ -125,11 +115,11 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
                 DataTable dt = dbConn.GetSqlResultToDt(queryStr.ToString(), parameters.ToArray());
 
                 ServiceResultEntity res = new ServiceResultEntity();
-                // A null or empty table is reported as NoResult with no data set, so callers check
+                // A null or empty table is reported as NoData with no data set, so callers check
                 // Status before reading Data.
                 if (dt == null || dt.Rows.Count == 0)
                 {
-                    res.Status = ServiceResultStatus.NoResult;
+                    res.Status = ServiceResultStatus.NoData;
                     return res;
                 }
 
@@ -143,7 +133,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
             }
             finally
             {
-                // The connection is closed on every path, including the NoResult return and
+                // The connection is closed on every path, including the NoData return and
                 // exceptions, but only when it is still open.
                 if (dbConn != null && dbConn.ConnState == ConnectionState.Open)
                 {
@@ -264,7 +254,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
                 ServiceResultEntity res = new ServiceResultEntity();
                 if (dt == null || dt.Rows.Count == 0)
                 {
-                    res.Status = ServiceResultStatus.NoResult;
+                    res.Status = ServiceResultStatus.NoData;
                     return res;
                 }
 
@@ -324,7 +314,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
                 ServiceResultEntity res = new ServiceResultEntity();
                 if (dt == null || dt.Rows.Count == 0)
                 {
-                    res.Status = ServiceResultStatus.NoResult;
+                    res.Status = ServiceResultStatus.NoData;
                     return res;
                 }
 
@@ -611,7 +601,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
                 ServiceResultEntity res = new ServiceResultEntity();
                 if (dt == null || dt.Rows.Count == 0)
                 {
-                    res.Status = ServiceResultStatus.NoResult;
+                    res.Status = ServiceResultStatus.NoData;
                     return res;
                 }
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Linq;
 using System.Text;
 using Brisalin.LANLEVO.PRD.Basics.BaseResources.Constant;
 using Brisalin.LANLEVO.PRD.Basics.DataAccess;
@@ -23,7 +22,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
             try
             {
                 //连接服务器
-                vSourceDB = ClsDbFactory.CreateDBConnection(DataBaseType.Business, DataManager.ConnectionString);
+                vSourceDB = ClsDbFactory.CreateDBConnection(DataBaseType.Oracle, DataManager.ConnectionString);
                 List<OracleParameter> listParam = new List<OracleParameter>();
                 // The builder fills listParam with one parameter for each filter it appends, in
                 // the same order, so the SQL text and the parameter list must always be built
@@ -39,7 +38,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
                 // callers must check Status before reading Data.
                 if (dt == null || dt.Rows.Count == 0)
                 {
-                    reEntity.Status = ServiceResultStatus.Error_NODATA;
+                    reEntity.Status = ServiceResultStatus.NoData;
                     return reEntity;
                 }
 
@@ -309,7 +308,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
             try
             {
                 //连接服务器
-                vSourceDB = ClsDbFactory.CreateDBConnection(DataBaseType.Business, DataManager.ConnectionString);
+                vSourceDB = ClsDbFactory.CreateDBConnection(DataBaseType.Oracle, DataManager.ConnectionString);
                 //执行
                 String sql = @"
                     SELECT

@@ -288,7 +288,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
               IDBConnection db = null;
               try
               {
-                  db = ClsDbFactory.CreateDBConnection(DataBaseType.ORACLE, DataManager.ConnectionString);
+                  db = ClsDbFactory.CreateDBConnection(DataBaseType.Oracle, DataManager.ConnectionString);
                   List<OracleParameter> parameters = new List<OracleParameter>();
                   // The builder adds its parameters to the list passed by ref. The list must be
                   // empty when passed, since AccountID is added first to line up with the first
@@ -298,11 +298,11 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
                   DataTable dt = db.GetSqlResultToDt(sb.ToString(), parameters.ToArray());
 
                   ServiceResultEntity result = new ServiceResultEntity();
-                  // No rows gives status ResultIsNull with Data left unset, so callers must check
+                  // No rows gives status NoData with Data left unset, so callers must check
                   // the status before reading Data.
                   if (dt == null || dt.Rows.Count == 0)
                   {
-                      result.Status = ServiceResultStatus.ResultIsNull;
+                      result.Status = ServiceResultStatus.NoData;
                       return result;
                   }
 
@@ -446,7 +446,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
               IDBConnection db = null;
               try
               {
-                  db = ClsDbFactory.CreateDBConnection(DataBaseType.ORACLE, DataManager.ConnectionString);
+                  db = ClsDbFactory.CreateDBConnection(DataBaseType.Oracle, DataManager.ConnectionString);
 
                   List<OracleParameter> parameters = new List<OracleParameter>();
                   parameters.Add(new OracleParameter(":AccountID", OracleDbType.Int32, user.AccountID, ParameterDirection.Input));
@@ -535,11 +535,11 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
                   DataTable dt = db.GetSqlResultToDt(strSQL, parameters.ToArray());
 
                   ServiceResultEntity result = new ServiceResultEntity();
-                  // An empty result is reported as ResultIsNull, with no table attached, the same
+                  // An empty result is reported as NoData, with no table attached, the same
                   // as in the detail query.
                   if (dt == null || dt.Rows.Count == 0)
                   {
-                      result.Status = ServiceResultStatus.ResultIsNull;
+                      result.Status = ServiceResultStatus.NoData;
                       return result;
                   }
 

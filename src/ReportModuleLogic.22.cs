@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Linq;
 using System.Text;
 using Brisalin.LANLEVO.PRD.Basics.BaseResources.Constant;
 using Brisalin.LANLEVO.PRD.Basics.DataAccess;
-using Brisalin.LANLEVO.PRD.Basics.Utilities;
 using Brisalin.LANLEVO.PRD.Service.DataModels;
 using Brisalin.LANLEVO.PRD.WCF.DataModels;
 using Brisalin.LANLEVO.PRD.WCF.DataModels.PMModule;
@@ -18,7 +16,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
     /// scoped to the caller's AccountID, and returns the rows as a single DataTable inside a
     /// DataSet.
     /// </summary>
-    public class ReportModuleLogic
+    public partial class ReportModuleLogic
     {
 
         /// <summary>
@@ -32,7 +30,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
             IDBConnection connection = null;
             try
             {
-                connection = ClsDbFactory.CreateDBConnection(DataBaseType.ORACLE, DataManager.ConnectionString);
+                connection = ClsDbFactory.CreateDBConnection(DataBaseType.Oracle, DataManager.ConnectionString);
                 List<OracleParameter> parameters = new List<OracleParameter>();
 
                 StringBuilder sql = new StringBuilder(GetRPT0030112DetailSData(user, se, ref parameters));
@@ -40,11 +38,11 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
                 DataTable dt = connection.GetSqlResultToDt(sql.ToString(), parameters.ToArray());
 
                 ServiceResultEntity sre = new ServiceResultEntity();
-                // An empty result is reported as NotExist with Data left unset. Callers must check
+                // An empty result is reported as NoData with Data left unset. Callers must check
                 // Status before reading Data.
                 if (dt == null || dt.Rows.Count == 0)
                 {
-                    sre.Status = ServiceResultStatus.NotExist;
+                    sre.Status = ServiceResultStatus.NoData;
                     return sre;
                 }
 
@@ -186,7 +184,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
             IDBConnection connection = null;
             try
             {
-                connection = ClsDbFactory.CreateDBConnection(DataBaseType.ORACLE, DataManager.ConnectionString);
+                connection = ClsDbFactory.CreateDBConnection(DataBaseType.Oracle, DataManager.ConnectionString);
                 List<OracleParameter> parameters = new List<OracleParameter>();
                 parameters.Add(new OracleParameter(":AccountID", OracleDbType.Int64, user.AccountID, ParameterDirection.Input));
 
@@ -279,7 +277,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
                 ServiceResultEntity sre = new ServiceResultEntity();
                 if (dt == null || dt.Rows.Count == 0)
                 {
-                    sre.Status = ServiceResultStatus.NotExist;
+                    sre.Status = ServiceResultStatus.NoData;
                     return sre;
                 }
                 sre.Data = new System.Data.DataSet();
@@ -311,7 +309,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
             IDBConnection connection = null;
             try
             {
-                connection = ClsDbFactory.CreateDBConnection(DataBaseType.ORACLE, DataManager.ConnectionString);
+                connection = ClsDbFactory.CreateDBConnection(DataBaseType.Oracle, DataManager.ConnectionString);
                 List<OracleParameter> parameters = new List<OracleParameter>();
                 parameters.Add(new OracleParameter(":AccountID", OracleDbType.Int64, user.AccountID, ParameterDirection.Input));
 
@@ -386,7 +384,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
                 ServiceResultEntity sre = new ServiceResultEntity();
                 if (dt == null || dt.Rows.Count == 0)
                 {
-                    sre.Status = ServiceResultStatus.NotExist;
+                    sre.Status = ServiceResultStatus.NoData;
                     return sre;
                 }
                 sre.Data = new System.Data.DataSet();
@@ -424,7 +422,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
                 // < (line 415) so items at exactly the next midnight are not counted twice. If
                 // date carries a time of day, the window starts at that time, not at midnight.
                 var EndDate = StartDate.AddDays(1);
-                connection = ClsDbFactory.CreateDBConnection(DataBaseType.ORACLE, DataManager.ConnectionString);
+                connection = ClsDbFactory.CreateDBConnection(DataBaseType.Oracle, DataManager.ConnectionString);
                 List<OracleParameter> parameters = new List<OracleParameter>();
                 parameters.Add(new OracleParameter(":AccountID", OracleDbType.Int64, user.AccountID, ParameterDirection.Input));
 
@@ -463,7 +461,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
                 ServiceResultEntity sre = new ServiceResultEntity();
                 if (dt == null || dt.Rows.Count == 0)
                 {
-                    sre.Status = ServiceResultStatus.NotExist;
+                    sre.Status = ServiceResultStatus.NoData;
                     return sre;
                 }
                 sre.Data = new System.Data.DataSet();
@@ -488,13 +486,13 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
         /// <summary>
         /// Lists the monthly in-process inventory snapshot for one BackupMonth, ordered by
         /// procedure display order and then procedure time. Unlike the other methods, it returns
-        /// the DataSet even when it has no rows, and no NotExist status is set.
+        /// the DataSet even when it has no rows, and no NoData status is set.
         /// </summary>
         public static ServiceResultEntity GetRPT010404Data(ClientRequestEntity cre, SUserInfo sUserInfo)
         {
             // The connection is created before the try block, so a failure to create it propagates
             // without entering the catch.
-            var connection = ClsDbFactory.CreateDBConnection(DataBaseType.ORACLE, DataManager.ConnectionString);
+            var connection = ClsDbFactory.CreateDBConnection(DataBaseType.Oracle, DataManager.ConnectionString);
             try
             {
                 ServiceResultEntity retEntity = new ServiceResultEntity();

@@ -1,12 +1,10 @@
 using System;
-using System.Linq;
 using System.Text;
 using System.Data;
 
 using Brisalin.LANLEVO.PRD.WCF.DataModels;
 using Brisalin.LANLEVO.PRD.Basics.DataAccess;
 using Oracle.DataAccess.Client;
-using Oracle.DataAccess.Types;
 
 using Constant = Brisalin.LANLEVO.PRD.Basics.BaseResources.Constant;
 using Brisalin.LANLEVO.PRD.Service.DataModels;
@@ -22,7 +20,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
         }
         public static ServiceResultEntity GetRPT010405Data(ClientRequestEntity cre, SUserInfo sUserInfo)
         {
-            IDBConnection conn = ClsDbFactory.CreateDBConnection(DataBaseType.ORACLE, DataManager.ConnectionString);
+            IDBConnection conn = ClsDbFactory.CreateDBConnection(DataBaseType.Oracle, DataManager.ConnectionString);
             try
             {
                 string sql = 
@@ -103,7 +101,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
                 DataSet ds = conn.GetSqlResultToDs(sqlcommand, parms2);
                 if (ds == null || ds.Tables.Count == 0 || ds.Tables[0].Rows.Count == 0)
                 {
-                    sre.Status = Constant.ServiceResultStatus.DataIsEmpty;
+                    sre.Status = Constant.ServiceResultStatus.NoData;
                 }
                 sre.Data = ds;
                 conn.Close();
@@ -121,7 +119,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
 
         public static ServiceResultEntity GetRPT01040501Data(ClientRequestEntity cre, SUserInfo sUserInfo)
         {
-            IDBConnection conn = ClsDbFactory.CreateDBConnection(DataBaseType.ORACLE, DataManager.ConnectionString);
+            IDBConnection conn = ClsDbFactory.CreateDBConnection(DataBaseType.Oracle, DataManager.ConnectionString);
             try
             {
                 ServiceResultEntity sre = new ServiceResultEntity();
@@ -153,7 +151,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
 
         public static ServiceResultEntity SetRPT01040501Data(ClientRequestEntity cre, SUserInfo sUserInfo)
         {
-            IDBTransaction conn = ClsDbFactory.CreateDBTransaction(DataBaseType.ORACLE, DataManager.ConnectionString);
+            IDBTransaction conn = ClsDbFactory.CreateDBTransaction(DataBaseType.Oracle, DataManager.ConnectionString);
             try
             {
                 string sql = "";
@@ -239,7 +237,7 @@ VALUES
 
         public static ServiceResultEntity GetRPT020105Data(ClientRequestEntity cre, SUserInfo sUserInfo)
         {
-            IDBConnection conn = ClsDbFactory.CreateDBConnection(DataBaseType.ORACLE, DataManager.ConnectionString);
+            IDBConnection conn = ClsDbFactory.CreateDBConnection(DataBaseType.Oracle, DataManager.ConnectionString);
             try
             {
                 ServiceResultEntity sre = new ServiceResultEntity();
@@ -256,7 +254,7 @@ VALUES
                 DataSet ds = conn.ExecStoredProcedure("PRO_RPT_GetMouldTracking", parms);
                 if (ds == null || ds.Tables.Count == 0 || ds.Tables[0].Rows.Count == 0)
                 {
-                    sre.Status = Constant.ServiceResultStatus.DataIsEmpty;
+                    sre.Status = Constant.ServiceResultStatus.NoData;
                 }
                 sre.Data = ds;
                 return sre;
@@ -274,7 +272,7 @@ VALUES
 
         public static ServiceResultEntity GetRPT030113Data(ClientRequestEntity cre, SUserInfo sUserInfo)
         {
-            IDBTransaction conn = ClsDbFactory.CreateDBTransaction(DataBaseType.ORACLE, DataManager.ConnectionString);
+            IDBTransaction conn = ClsDbFactory.CreateDBTransaction(DataBaseType.Oracle, DataManager.ConnectionString);
             try
             {
                 ServiceResultEntity sre = new ServiceResultEntity();
@@ -296,7 +294,7 @@ VALUES
                 DataSet ds = conn.ExecStoredProcedure("PRO_RPT_GetMould_SUM", parms);
                 if (ds == null || ds.Tables.Count == 0 || ds.Tables[0].Rows.Count == 0)
                 {
-                    sre.Status = Constant.ServiceResultStatus.DataIsEmpty;
+                    sre.Status = Constant.ServiceResultStatus.NoData;
                 }
                 sre.Data = ds;
                 conn.Commit();
@@ -315,7 +313,7 @@ VALUES
 
         public static ServiceResultEntity GetRPT030114Data(ClientRequestEntity cre, SUserInfo sUserInfo)
         {
-            IDBTransaction conn = ClsDbFactory.CreateDBTransaction(DataBaseType.ORACLE, DataManager.ConnectionString);
+            IDBTransaction conn = ClsDbFactory.CreateDBTransaction(DataBaseType.Oracle, DataManager.ConnectionString);
             try
             {
                 ServiceResultEntity sre = new ServiceResultEntity();
@@ -336,7 +334,7 @@ VALUES
                 DataSet ds = conn.ExecStoredProcedure("PRO_RPT_scrap_sum", parms);
                 if (ds == null || ds.Tables.Count == 0 || ds.Tables[0].Rows.Count == 0)
                 {
-                    sre.Status = Constant.ServiceResultStatus.DataIsEmpty;
+                    sre.Status = Constant.ServiceResultStatus.NoData;
                 }
                 sre.Data = ds;
                 conn.Commit();
@@ -355,7 +353,7 @@ VALUES
 
         public static ServiceResultEntity GetRPT030115Data(ClientRequestEntity cre, SUserInfo sUserInfo)
         {
-            IDBTransaction conn = ClsDbFactory.CreateDBTransaction(DataBaseType.ORACLE, DataManager.ConnectionString);
+            IDBTransaction conn = ClsDbFactory.CreateDBTransaction(DataBaseType.Oracle, DataManager.ConnectionString);
             try
             {
                 ServiceResultEntity sre = new ServiceResultEntity();
@@ -375,7 +373,7 @@ VALUES
                 DataSet ds = conn.ExecStoredProcedure("PRO_RPT_TECDEP_SCRAP_SUM", parms);
                 if (ds == null || ds.Tables.Count == 0 || ds.Tables[0].Rows.Count == 0)
                 {
-                    sre.Status = Constant.ServiceResultStatus.DataIsEmpty;
+                    sre.Status = Constant.ServiceResultStatus.NoData;
                 }
                 sre.Data = ds;
                 conn.Commit();
@@ -394,7 +392,7 @@ VALUES
 
         public static ServiceResultEntity GetRPT030115DData(ClientRequestEntity cre, SUserInfo sUserInfo)
         {
-            IDBTransaction conn = ClsDbFactory.CreateDBTransaction(DataBaseType.ORACLE, DataManager.ConnectionString);
+            IDBTransaction conn = ClsDbFactory.CreateDBTransaction(DataBaseType.Oracle, DataManager.ConnectionString);
             try
             {
                 ServiceResultEntity sre = new ServiceResultEntity();
@@ -414,7 +412,7 @@ VALUES
                 DataSet ds = conn.ExecStoredProcedure("PRO_RPT_TECDEP_SCRAP_SUMDETAIL", parms);
                 if (ds == null || ds.Tables.Count == 0 || ds.Tables[0].Rows.Count == 0)
                 {
-                    sre.Status = Constant.ServiceResultStatus.DataIsEmpty;
+                    sre.Status = Constant.ServiceResultStatus.NoData;
                 }
                 sre.Data = ds;
                 conn.Commit();

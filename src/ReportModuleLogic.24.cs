@@ -1,10 +1,9 @@
 using System;
 using System.Text;
 using System.Data;
-using System.Data.Common;
 using Brisalin.LANLEVO.PRD.Service.DataModels;
 using Brisalin.LANLEVO.PRD.WCF.DataModels;
-using Brisalin.LANLEVO.PRD.Basics.BaseResources;
+using Constant = Brisalin.LANLEVO.PRD.Basics.BaseResources.Constant;
 using Brisalin.LANLEVO.PRD.Basics.DataAccess;
 using Oracle.DataAccess.Client;
 

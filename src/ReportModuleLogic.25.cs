@@ -1,13 +1,11 @@
 using System.Collections.Generic;
-using Brisalin.LANLEVO.PRD.Basics.BaseResources;
+using Constant = Brisalin.LANLEVO.PRD.Basics.BaseResources.Constant;
 using Brisalin.LANLEVO.PRD.Basics.DataAccess;
-using Brisalin.LANLEVO.PRD.Basics.DataAccess.DBUtility;
 using Brisalin.LANLEVO.PRD.WCF.DataModels;
 using Brisalin.LANLEVO.PRD.Service.DataModels;
 using Oracle.DataAccess.Client;
 using System.Data;
 using System;
-using Brisalin.LANLEVO.PRD.Service.DataModels.PRODDataset;
 using Brisalin.WinForm.Utilities;
 
 namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
@@ -17,7 +15,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
         #region 1303引娃个数
         public static ServiceResultEntity GetRPT030118Data(ClientRequestEntity cre, SUserInfo sUserInfo)
         {
-            IDBConnection dbconn = ClsDbFactory.CreateDBConnection();
+            IDBConnection dbconn = ClsDbFactory.CreateDBConnection(DataBaseType.Oracle, DataManager.ConnectionString);
             try
             {
                 ServiceResultEntity sre = new ServiceResultEntity();
@@ -122,11 +120,11 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
                         new OracleParameter(":enddate", OracleDbType.Date, cre.Properties["DateEnd"], ParameterDirection.Input),
                     };
                 DataSet ds = dbconn.GetSqlResultToDs(sqlstr, oracleParameter);
-                // An empty result still returns the dataset, with ExecSucceedNull as the status,
+                // An empty result still returns the dataset, with NoData as the status,
                 // so the caller can tell "no rows" apart from a failure.
                 if (ds == null || ds.Tables.Count == 0 || ds.Tables[0].Rows.Count == 0)
                 {
-                    sre.Status = Constant.ServiceResultStatus.ExecSucceedNull;
+                    sre.Status = Constant.ServiceResultStatus.NoData;
                 }
                 sre.Data = ds;
                 return sre;
@@ -149,7 +147,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
         #region 1310返修原因统计
         public static ServiceResultEntity GetRPT030119Data(ClientRequestEntity cre, SUserInfo sUserInfo)
         {
-            IDBConnection dbconn = ClsDbFactory.CreateDBConnection();
+            IDBConnection dbconn = ClsDbFactory.CreateDBConnection(DataBaseType.Oracle, DataManager.ConnectionString);
             try
             {
                 ServiceResultEntity sre = new ServiceResultEntity();
@@ -286,7 +284,7 @@ pivot(sum(cc)
                 // only the status.
                 if (ds == null || ds.Tables.Count == 0 || ds.Tables[0].Rows.Count == 0)
                 {
-                    sre.Status = Constant.ServiceResultStatus.ExecSucceedNull;
+                    sre.Status = Constant.ServiceResultStatus.NoData;
                     return sre;
                 }
                 #region 修改列名称
@@ -339,7 +337,7 @@ pivot(sum(cc)
         /// </summary>
         public static ServiceResultEntity GetRPT040111Data(ClientRequestEntity cre, SUserInfo sUserInfo)
         {
-            IDBTransaction dbtran = ClsDbFactory.CreateDBTransaction();
+            IDBTransaction dbtran = ClsDbFactory.CreateDBTransaction(DataBaseType.Oracle, DataManager.ConnectionString);
             try
             {
                 ServiceResultEntity sre = new ServiceResultEntity();
@@ -357,7 +355,7 @@ pivot(sum(cc)
                 DataSet ds = dbtran.ExecStoredProcedure("PRO_RPT_Mould_Groutingnum_AN", oracleParameter);
                 if (ds == null || ds.Tables.Count == 0 || ds.Tables[0].Rows.Count == 0)
                 {
-                    sre.Status = Constant.ServiceResultStatus.ExecSucceedNull;
+                    sre.Status = Constant.ServiceResultStatus.NoData;
                 }
                 sre.Data = ds;
                 dbtran.Commit();
@@ -387,7 +385,7 @@ pivot(sum(cc)
         /// </summary>
         public static ServiceResultEntity GetRPT040112Data(ClientRequestEntity cre, SUserInfo sUserInfo)
         {
-            IDBTransaction dbtran = ClsDbFactory.CreateDBTransaction();
+            IDBTransaction dbtran = ClsDbFactory.CreateDBTransaction(DataBaseType.Oracle, DataManager.ConnectionString);
             try
             {
                 ServiceResultEntity sre = new ServiceResultEntity();
@@ -410,7 +408,7 @@ pivot(sum(cc)
                 DataSet ds = dbtran.ExecStoredProcedure("PRO_RPT_ExpectFinishedProduct", oracleParameter);
                 if (ds == null || ds.Tables.Count == 0 || ds.Tables[0].Rows.Count == 0)
                 {
-                    sre.Status = Constant.ServiceResultStatus.ExecSucceedNull;
+                    sre.Status = Constant.ServiceResultStatus.NoData;
                 }
                 sre.Data = ds;
                 dbtran.Commit();
@@ -434,7 +432,7 @@ pivot(sum(cc)
         /// </summary>
         public static ServiceResultEntity GetRPT04011201Data(ClientRequestEntity cre, SUserInfo sUserInfo)
         {
-            IDBConnection dbconn = ClsDbFactory.CreateDBConnection();
+            IDBConnection dbconn = ClsDbFactory.CreateDBConnection(DataBaseType.Oracle, DataManager.ConnectionString);
             try
             {
                 ServiceResultEntity sre = new ServiceResultEntity();
@@ -479,7 +477,7 @@ pivot(sum(cc)
         /// </summary>
         public static ServiceResultEntity SetRPT04011201Data(ClientRequestEntity cre, SUserInfo sUserInfo)
         {
-            IDBTransaction dbran = ClsDbFactory.CreateDBTransaction();
+            IDBTransaction dbran = ClsDbFactory.CreateDBTransaction(DataBaseType.Oracle, DataManager.ConnectionString);
             try
             {
                 ServiceResultEntity sre = new ServiceResultEntity();

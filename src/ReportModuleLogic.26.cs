@@ -1,9 +1,7 @@
 using Oracle.DataAccess.Client;
 
-using Brisalin.LANLEVO.PRD.Basics.BaseResources;
 using Brisalin.LANLEVO.PRD.Basics.BaseResources.Constant;
 using Brisalin.LANLEVO.PRD.Basics.DataAccess;
-using Brisalin.LANLEVO.PRD.Basics.Utilities;
 using Brisalin.LANLEVO.PRD.WCF.DataModels;
 using Brisalin.LANLEVO.PRD.Service.DataModels;
 
@@ -13,7 +11,7 @@ using System.Collections.Generic;
 
 namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
 {
-    public class ReportModuleLogic
+    public partial class ReportModuleLogic
     {
         /// 成品缺陷分析报表
         public static ServiceResultEntity GetRPT040113Data(ClientRequestEntity cre, SUserInfo sUserInfo)
@@ -565,7 +563,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
                 // An empty result returns status -100 with no Data, rather than an empty table.
                 if (ds == null || ds.Tables.Count == 0 || ds.Tables[0].Rows.Count == 0)
                 {
-                    result.Status = ServiceResultStatus.GetDataIsNoneError;  //-100
+                    result.Status = ServiceResultStatus.NoData;  //-100
                     return result;
                 }
                 result.Data = ds;
@@ -631,7 +629,7 @@ select g.goodscode
                 // An empty result returns status -100 with no Data.
                 if (ds == null || ds.Tables.Count == 0 || ds.Tables[0].Rows.Count == 0)
                 {
-                    result.Status = ServiceResultStatus.GetDataIsNoneError;  //-100
+                    result.Status = ServiceResultStatus.NoData;  //-100
                     return result;
                 }
                 result.Data = ds;

@@ -7,7 +7,6 @@ using Oracle.DataAccess.Client;
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Linq;
 
 namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
 {
@@ -25,7 +24,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
 
             try
             {
-                conn = ClsDbFactory.CreateDBConnection(DataBaseType.OracleDb, DataManager.ConnectionString);
+                conn = ClsDbFactory.CreateDBConnection(DataBaseType.Oracle, DataManager.ConnectionString);
 
                 // GROUPING_ID over (date, product code) gives 0 for a date+product row, 1 for a
                 // daily subtotal and 3 for the grand total; the outer DECODEs use these to label
@@ -83,7 +82,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
                 // rather than Data being null.
                 if (dataSource == null || dataSource.Tables.Count == 0 || dataSource.Tables[0].Rows.Count == 0)
                 {
-                    Result.Status = ServiceResultStatus.NoResults;
+                    Result.Status = ServiceResultStatus.NoData;
                 }
                 Result.Data = dataSource;
 
@@ -115,7 +114,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
 
             try
             {
-                conn = ClsDbFactory.CreateDBConnection(DataBaseType.OracleDb, DataManager.ConnectionString);
+                conn = ClsDbFactory.CreateDBConnection(DataBaseType.Oracle, DataManager.ConnectionString);
 
                 var sql = @"SELECT O.ORDERNO,
        F.FHTIME,
@@ -167,7 +166,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
                 DataSet dataSource = conn.GetSqlResultToDs(sql, ParameterList.ToArray());
                 if (dataSource == null || dataSource.Tables.Count == 0 || dataSource.Tables[0].Rows.Count == 0)
                 {
-                    Result.Status = ServiceResultStatus.NoResults;
+                    Result.Status = ServiceResultStatus.NoData;
                 }
                 Result.Data = dataSource;
 

@@ -7,7 +7,6 @@ using Brisalin.LANLEVO.PRD.Basics.DataAccess;
 using Brisalin.LANLEVO.PRD.WCF.DataModels;
 using Brisalin.LANLEVO.PRD.Service.DataModels;
 using Brisalin.LANLEVO.PRD.Basics.BaseResources.Constant;
-using Brisalin.LANLEVO.PRD.Utilities;
 
 namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
 {
@@ -60,7 +59,7 @@ where TP_PM_GROUTINGDAILYDETAIL.ACCOUNTID=:AccountID ";
 
         /// <summary>
         /// Returns the account's items still in production, narrowed by whichever filters in se are
-        /// set. A null se applies only the account filter. When no rows match, Status is NonData
+        /// set. A null se applies only the account filter. When no rows match, Status is NoData
         /// and Data stays unset.
         /// </summary>
         public static ServiceResultEntity GetRPT010401SData(SUserInfo user, RPT010401_SE se)
@@ -70,7 +69,7 @@ where TP_PM_GROUTINGDAILYDETAIL.ACCOUNTID=:AccountID ";
             {
                 // The connection is opened here, and the finally block closes it whether the query
                 // succeeds or throws.
-                conn = ClsDbFactory.CreateDBConnection((DataBaseType)(int)DataAccessEnumFile.DataBaseType.PlatformDataBaseType, DataManager.ConnectionString);
+                conn = ClsDbFactory.CreateDBConnection(DataBaseType.Oracle, DataManager.ConnectionString);
 
                 // Parameters are added in the same order as their placeholders appear in the built
                 // SQL, starting with AccountID in the base query. Any new filter must append its
@@ -174,10 +173,10 @@ where TP_PM_GROUTINGDAILYDETAIL.ACCOUNTID=:AccountID ";
                 DataTable dt = conn.GetSqlResultToDt(sql.ToString(), lst.ToArray());
 
                 var result = new ServiceResultEntity();
-                // A null table and an empty table are both reported the same way, as NonData.
+                // A null table and an empty table are both reported the same way, as NoData.
                 if (dt == null || dt.Rows.Count == 0)
                 {
-                    result.Status = ServiceResultStatus.NonData;
+                    result.Status = ServiceResultStatus.NoData;
                     return result;
                 }
 
@@ -280,14 +279,14 @@ FROM TP_PM_InProduction
 
         /// <summary>
         /// Returns the account's finished items, narrowed by whichever filters in se are set. A
-        /// null se applies only the account filter, and no matches give NonData with Data unset.
+        /// null se applies only the account filter, and no matches give NoData with Data unset.
         /// </summary>
         public static ServiceResultEntity GetRPT010402SData(SUserInfo user, RPT010402_SE se)
         {
             IDBConnection conn = null;
             try
             {
-                conn = ClsDbFactory.CreateDBConnection((DataBaseType)(int)DataAccessEnumFile.DataBaseType.PlatformDataBaseType, DataManager.ConnectionString);
+                conn = ClsDbFactory.CreateDBConnection(DataBaseType.Oracle, DataManager.ConnectionString);
 
                 List<OracleParameter> lst = new List<OracleParameter>();
                 StringBuilder sql = new StringBuilder(GetRPT010402SSQL());
@@ -358,7 +357,7 @@ FROM TP_PM_InProduction
                 var result = new ServiceResultEntity();
                 if (dt == null || dt.Rows.Count == 0)
                 {
-                    result.Status = ServiceResultStatus.NonData;
+                    result.Status = ServiceResultStatus.NoData;
                     return result;
                 }
 

@@ -19,7 +19,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
             IDBConnection dAccess = null;
             try
             {
-                dAccess = ClsDbFactory.CreateDBConnection(DataBaseType.ORCLOracle, DataManager.ConnectionString);
+                dAccess = ClsDbFactory.CreateDBConnection(DataBaseType.Oracle, DataManager.ConnectionString);
                 List<OracleParameter> paramList = new List<OracleParameter>();
                 // The first branch lists each production record. The second branch lists scrap
                 // reports for level types 8 and 9 with scraptype '0', with the procedure,
@@ -183,11 +183,11 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
                 DataTable dt = dAccess.GetSqlResultToDt(sql, paramList.ToArray());
 
                 ServiceResultEntity Result = new ServiceResultEntity();
-                // An empty result is reported through ErrorDataNotFound with no Data, never as an
+                // An empty result is reported through NoData with no Data, never as an
                 // empty table.
                 if (dt == null || dt.Rows.Count == 0)
                 {
-                    Result.Status = Basics.BaseResources.Constant.ServiceResultStatus.ErrorDataNotFound;
+                    Result.Status = Basics.BaseResources.Constant.ServiceResultStatus.NoData;
                     return Result;
                 }
 
@@ -219,7 +219,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
             IDBConnection dAccess = null;
             try
             {
-                dAccess = ClsDbFactory.CreateDBConnection(DataBaseType.ORCLOracle, DataManager.ConnectionString);
+                dAccess = ClsDbFactory.CreateDBConnection(DataBaseType.Oracle, DataManager.ConnectionString);
                 List<OracleParameter> paramList = new List<OracleParameter>();
                 // The base SQL ends in a WHERE clause, so each optional filter is appended with
                 // AND, and ORDER BY must come last.
@@ -254,7 +254,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
                 ServiceResultEntity Result = new ServiceResultEntity();
                 if (dt == null || dt.Rows.Count == 0)
                 {
-                    Result.Status = Basics.BaseResources.Constant.ServiceResultStatus.ErrorDataNotFound;
+                    Result.Status = Basics.BaseResources.Constant.ServiceResultStatus.NoData;
                     return Result;
                 }
 
@@ -327,7 +327,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
             IDBConnection dAccess = null;
             try
             {
-                dAccess = ClsDbFactory.CreateDBConnection(DataBaseType.ORCLOracle, DataManager.ConnectionString);
+                dAccess = ClsDbFactory.CreateDBConnection(DataBaseType.Oracle, DataManager.ConnectionString);
                 List<OracleParameter> paramList = new List<OracleParameter>();                
 
                 paramList.Add(new OracleParameter(":AccountID", OracleDbType.Int32, user.AccountID, ParameterDirection.Input));
@@ -566,7 +566,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
                 ServiceResultEntity Result = new ServiceResultEntity();
                 if (dt == null || dt.Rows.Count == 0)
                 {
-                    Result.Status = Basics.BaseResources.Constant.ServiceResultStatus.ErrorDataNotFound;
+                    Result.Status = Basics.BaseResources.Constant.ServiceResultStatus.NoData;
                     return Result;
                 }
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Linq;
 using System.Text;
 using Brisalin.LANLEVO.PRD.Basics.DataAccess;
 using Brisalin.LANLEVO.PRD.Service.DataModels;
@@ -48,7 +47,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
                 // method stops here with the no-data status.
                 if (dtPcode == null || dtPcode.Rows.Count == 0)
                 {
-                    result.Status = Brisalin.LANLEVO.PRD.Basics.BaseResources.Constant.ServiceResultStatus.NoData_NotAble_RelatedTable;
+                    result.Status = Brisalin.LANLEVO.PRD.Basics.BaseResources.Constant.ServiceResultStatus.NoData;
                     return result;
                 }
                 // The procedure query's parameters are discarded here. The report query below
@@ -183,7 +182,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
                 DataTable dt = conn.GetSqlResultToDt(sb.ToString(), parameters.ToArray());
                 if (dt == null || dt.Rows.Count == 0)
                 {
-                    result.Status = Brisalin.LANLEVO.PRD.Basics.BaseResources.Constant.ServiceResultStatus.NoData_NotAble_RelatedTable;
+                    result.Status = Brisalin.LANLEVO.PRD.Basics.BaseResources.Constant.ServiceResultStatus.NoData;
                     return result;
                 }
                 result.Data = new DataSet();
@@ -221,7 +220,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
                 var result =new ServiceResultEntity();
                 if (dtSource == null || dtSource.Rows.Count == 0)
                 {
-                    result.Status = Brisalin.LANLEVO.PRD.Basics.BaseResources.Constant.ServiceResultStatus.NoData_NotAble_RelatedTable;
+                    result.Status = Brisalin.LANLEVO.PRD.Basics.BaseResources.Constant.ServiceResultStatus.NoData;
                     return result;
                 }
                 result.Data = new DataSet();

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Text;
 
 using System.Data;
@@ -8,7 +7,6 @@ using Oracle.DataAccess.Client;
 
 using Brisalin.LANLEVO.PRD.WCF.DataModels;
 using Brisalin.LANLEVO.PRD.Basics.DataAccess;
-using Brisalin.LANLEVO.PRD.Basics.FunctionUnits.Utilities;
 using Brisalin.LANLEVO.PRD.Service.DataModels;
 
 namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
@@ -325,7 +323,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
                 ServiceResultEntity Result = new ServiceResultEntity();
                 if (dt == null || dt.Rows.Count == 0)
                 {
-                    Result.Status = BaseResources.Constant.ServiceResultStatus.WarningMessage;
+                    Result.Status = Basics.BaseResources.Constant.ServiceResultStatus.WarningMessage;
                     return Result;
                 }
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Text;
 using Brisalin.LANLEVO.PRD.Service.DataModels;
 using Brisalin.LANLEVO.PRD.WCF.DataModels;
@@ -8,10 +7,6 @@ using Brisalin.LANLEVO.PRD.Basics.DataAccess;
 using Brisalin.LANLEVO.PRD.Basics.BaseResources.Constant;
 using System.Data;
 using Oracle.DataAccess.Client;
-using Brisalin.LANLEVO.PRD.Utilities.Resources.Language;
-using Brisalin.LANLEVO.PRD.Utilities;
-using Brisalin.LANLEVO.PRD.Basics.DataAccess.OracleDataTypes;
-using Brisalin.LANLEVO.PRD.Basics.BaseResources.Enumerations;
 namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
 {
     /// <summary>
@@ -296,7 +291,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
             IDBConnection dbConn = null;
             try
             {
-                dbConn = ClsDbFactory.CreateDBConnection(DataBaseType.OracleDB, DataManager.ConnectionString);
+                dbConn = ClsDbFactory.CreateDBConnection(DataBaseType.Oracle, DataManager.ConnectionString);
                 List<OracleParameter> parameters = new List<OracleParameter>();
                 // Casting count per six-character parent type code. The empty grouping set adds
                 // one overall row whose goodstypecode2 is null, and that row is used for the

@@ -450,11 +450,11 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
 
                 ServiceResultEntity sret = new ServiceResultEntity();
 
-                // A null or empty table is reported as DataNull with no Data set, so callers check
+                // A null or empty table is reported as NoData with no Data set, so callers check
                 // Status before reading tables.
                 if (dt == null || dt.Rows.Count == 0)
                 {
-                    sret.Status = ServiceResultStatus.DataNull;
+                    sret.Status = ServiceResultStatus.NoData;
                     return sret;
                 }
 

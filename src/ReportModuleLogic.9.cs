@@ -1,9 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Data;
 
-using Brisalin.LANLEVO.PRD.Basics.BaseResources;
+using Constant = Brisalin.LANLEVO.PRD.Basics.BaseResources.Constant;
 using Brisalin.LANLEVO.PRD.Basics.DataAccess;
 using Brisalin.LANLEVO.PRD.WCF.DataModels;
 using Brisalin.LANLEVO.PRD.Service.DataModels;
@@ -17,7 +16,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
         /// <summary>
         /// Builds the per-product casting summary. Process columns are not fixed: a first query
         /// turns the procedures this user may see into pivot and sum fragments, and a second query
-        /// splices them into its SQL text. It returns Data_Not_Exist when no procedure or no
+        /// splices them into its SQL text. It returns NoData when no procedure or no
         /// casting row qualifies.
         /// </summary>
         public static ServiceResultEntity GetRPT040107SData(SUserInfo user, RPT040107_SE se)
@@ -28,7 +27,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
             {
                 List<OracleParameter> parameterList = new List<OracleParameter>();
 
-                dbCnn = ClsDbFactory.CreateDBConnection(DataBaseType.ORACLE, DataManager.ConnectionString);
+                dbCnn = ClsDbFactory.CreateDBConnection(DataBaseType.Oracle, DataManager.ConnectionString);
 
                 //先查询工序作为列
 
@@ -85,7 +84,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
                 DataTable dtProcedure = dbCnn.GetSqlResultToDt(sql, parameterList.ToArray());
                 if (dtProcedure == null || dtProcedure.Rows.Count == 0)
                 {
-                    return new ServiceResultEntity() { Status = Constant.ServiceResultStatus.Data_Not_Exist };
+                    return new ServiceResultEntity() { Status = Constant.ServiceResultStatus.NoData };
                 }
                 // LISTAGG returns one row even when nothing matches, so an empty fragment, not an
                 // empty table, is the usual sign that no procedure qualified.
@@ -93,7 +92,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
                 string groupsum = dtProcedure.Rows[0]["groupsum"].ToString();
                 if (string.IsNullOrEmpty(pivotcol) || string.IsNullOrEmpty(groupsum))
                 {
-                    return new ServiceResultEntity() { Status = Constant.ServiceResultStatus.Data_Not_Exist };
+                    return new ServiceResultEntity() { Status = Constant.ServiceResultStatus.NoData };
                 }
                 // The second query is bound from scratch. Only AccountID and UserID are always
                 // present; the other parameters are added only when their filters are set.
@@ -225,7 +224,7 @@ SELECT decode(grouping_id(groutdetail.goodstypename2, groutdetail.goodscode),
                 DataTable dt = dbCnn.GetSqlResultToDt(sql, parameterList.ToArray());
                 if (dt == null || dt.Rows.Count == 0)
                 {
-                    return new ServiceResultEntity() { Status = Constant.ServiceResultStatus.Data_Not_Exist };
+                    return new ServiceResultEntity() { Status = Constant.ServiceResultStatus.NoData };
                 }
 
                 ServiceResultEntity serviceResult = new ServiceResultEntity();
@@ -261,7 +260,7 @@ SELECT decode(grouping_id(groutdetail.goodstypename2, groutdetail.goodscode),
 
             try
             {
-                dbCnn = ClsDbFactory.CreateDBConnection(DataBaseType.ORACLE, DataManager.ConnectionString);
+                dbCnn = ClsDbFactory.CreateDBConnection(DataBaseType.Oracle, DataManager.ConnectionString);
 
                 // nvl2 labels the rollup rows. A null line code with a goods code marks a
                 // per-goods subtotal, and both null marks the grand total. Dashes fill the columns
@@ -405,7 +404,7 @@ SELECT decode(grouping_id(groutdetail.goodstypename2, groutdetail.goodscode),
                 DataTable dt = dbCnn.GetSqlResultToDt(sql, parameterList.ToArray());
                 if (dt == null || dt.Rows.Count == 0)
                 {
-                    return new ServiceResultEntity() { Status = Constant.ServiceResultStatus.Data_Not_Exist };
+                    return new ServiceResultEntity() { Status = Constant.ServiceResultStatus.NoData };
                 }
 
                 ServiceResultEntity serviceResult = new ServiceResultEntity();
@@ -438,7 +437,7 @@ SELECT decode(grouping_id(groutdetail.goodstypename2, groutdetail.goodscode),
 
             try
             {
-                dbCnn = ClsDbFactory.CreateDBTransaction(DataBaseType.ORACLE, DataManager.ConnectionString);
+                dbCnn = ClsDbFactory.CreateDBTransaction(DataBaseType.Oracle, DataManager.ConnectionString);
 
                 dbCnn.Connect();
                 // There are 5 inputs and 11 ref cursors. The cursors come back as Tables[0] to
@@ -471,7 +470,7 @@ SELECT decode(grouping_id(groutdetail.goodstypename2, groutdetail.goodscode),
                 // 11 cursors produced tables.
                 if (dsResult == null || dsResult.Tables.Count == 0 || dsResult.Tables[0].Rows.Count == 0)
                 {
-                    serviceResult.Status = Constant.ServiceResultStatus.Data_Not_Exist;
+                    serviceResult.Status = Constant.ServiceResultStatus.NoData;
                     return serviceResult;
                 }
 

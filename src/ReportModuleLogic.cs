@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Linq;
 using System.Text;
 using Brisalin.LANLEVO.PRD.Basics.BaseResources.Constant;
 using Brisalin.LANLEVO.PRD.WCF.DataModels.ReportModule;
@@ -12,7 +11,7 @@ using Brisalin.LANLEVO.PRD.Service.DataModels;
 
 namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
 {
-    public class ReportModuleLogic
+    public partial class ReportModuleLogic
     {
         /// <summary>
         /// Product records with model type 5 and ValueFlag '1' for one account. The text ends

@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Linq;
 using System.Text;
 using Oracle.DataAccess.Client;
-using System.Data.OleDb;
-using System.Data.SqlClient;
 using Brisalin.LANLEVO.PRD.Basics.DataAccess;
 using Brisalin.LANLEVO.PRD.Basics.BaseResources.Constant;
 using Brisalin.LANLEVO.PRD.Service.DataModels;
@@ -228,7 +225,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
         }
 
         /// <summary>
-        /// Runs the detail query. When nothing matches, it returns NotDataError with Data left
+        /// Runs the detail query. When nothing matches, it returns NoData with Data left
         /// null; otherwise Data holds one table. The finally block closes the connection only if it
         /// is still open.
         /// </summary>
@@ -244,7 +241,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
                 ServiceResultEntity result = new ServiceResultEntity();
                 if (dt == null || dt.Rows.Count == 0)
                 {
-                    result.Status = ServiceResultStatus.NotDataError;
+                    result.Status = ServiceResultStatus.NoData;
                     return result;
                 }
                 result.Data = new DataSet();
@@ -501,7 +498,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
                 ServiceResultEntity result = new ServiceResultEntity();
                 if (dt == null || dt.Rows.Count == 0)
                 {
-                    result.Status = ServiceResultStatus.NotDataError;
+                    result.Status = ServiceResultStatus.NoData;
                     return result;
                 }
                 result.Data = new DataSet();

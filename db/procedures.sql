@@ -1,0 +1,1 @@
+-- The project's stored procedures (PRO_*), in PL/pgSQL for the stand-in server.

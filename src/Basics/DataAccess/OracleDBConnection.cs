@@ -1,0 +1,92 @@
+using System.Data;
+using Oracle.DataAccess.Client;
+
+namespace Brisalin.LANLEVO.PRD.Basics.DataAccess
+{
+    /// <summary>
+    /// IDBConnection on the Oracle client. Parameters bind by name.
+    /// </summary>
+    internal class OracleDBConnection : IDBConnection
+    {
+        protected readonly OracleConnection connection;
+
+        protected int commandTimeout = 30;
+
+        public OracleDBConnection(string connStr)
+        {
+            connection = new OracleConnection(connStr);
+        }
+
+        public ConnectionState ConnState
+        {
+            get { return connection.State; }
+        }
+
+        public virtual void Open()
+        {
+            if (connection.State != ConnectionState.Open)
+            {
+                connection.Open();
+            }
+        }
+
+        public void Close()
+        {
+            connection.Close();
+        }
+
+        public DataTable GetSqlResultToDt(string sql, IDataParameter[] ps)
+        {
+            DataSet ds = GetSqlResultToDs(sql, ps);
+            if (ds.Tables.Count == 0)
+            {
+                return null;
+            }
+            DataTable dt = ds.Tables[0];
+            ds.Tables.Remove(dt);
+            return dt;
+        }
+
+        public DataSet GetSqlResultToDs(string sql, IDataParameter[] ps)
+        {
+            return Fill(CreateCommand(sql, ps, CommandType.Text));
+        }
+
+        public string GetSqlResultToStr(string sql, IDataParameter[] ps)
+        {
+            object value = CreateCommand(sql, ps, CommandType.Text).ExecuteScalar();
+            return value == null ? null : value.ToString();
+        }
+
+        public DataSet ExecStoredProcedure(string procName, IDataParameter[] ps)
+        {
+            return Fill(CreateCommand(procName, ps, CommandType.StoredProcedure));
+        }
+
+        public int ExecuteNonQuery(string sql, IDataParameter[] ps)
+        {
+            return CreateCommand(sql, ps, CommandType.Text).ExecuteNonQuery();
+        }
+
+        private static DataSet Fill(OracleCommand command)
+        {
+            DataSet ds = new DataSet();
+            new OracleDataAdapter(command).Fill(ds);
+            return ds;
+        }
+
+        private OracleCommand CreateCommand(string text, IDataParameter[] ps, CommandType type)
+        {
+            Open();
+            OracleCommand command = new OracleCommand(text, connection);
+            command.CommandType = type;
+            command.BindByName = true;
+            command.CommandTimeout = commandTimeout;
+            if (ps != null)
+            {
+                command.Parameters.AddRange(ps);
+            }
+            return command;
+        }
+    }
+}

@@ -1,0 +1,62 @@
+using Oracle.DataAccess.Client;
+
+namespace Brisalin.LANLEVO.PRD.Basics.DataAccess
+{
+    /// <summary>
+    /// IDBTransaction on the Oracle client: the transaction begins when the connection opens.
+    /// </summary>
+    internal class OracleDBTransaction : OracleDBConnection, IDBTransaction
+    {
+        private OracleTransaction transaction;
+
+        public OracleDBTransaction(string connStr)
+            : base(connStr)
+        {
+        }
+
+        public bool IsCommandTimeout
+        {
+            set { commandTimeout = value ? 30 : 0; }
+        }
+
+        public void Connect()
+        {
+            Open();
+        }
+
+        public override void Open()
+        {
+            base.Open();
+            if (transaction == null)
+            {
+                transaction = connection.BeginTransaction();
+            }
+        }
+
+        public void Disconnect()
+        {
+            if (transaction != null)
+            {
+                transaction.Rollback();
+                transaction = null;
+            }
+            Close();
+        }
+
+        public void Commit()
+        {
+            Open();
+            transaction.Commit();
+            transaction = null;
+        }
+
+        public void Rollback()
+        {
+            if (transaction != null)
+            {
+                transaction.Rollback();
+                transaction = null;
+            }
+        }
+    }
+}

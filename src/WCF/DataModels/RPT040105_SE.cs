@@ -1,0 +1,30 @@
+using System;
+
+namespace Brisalin.LANLEVO.PRD.WCF.DataModels
+{
+    /// <summary>
+    /// Search filter of a report screen.
+    /// </summary>
+    public class RPT040105_SE
+    {
+        public DateTime? CreateTimeEnd { get; set; }
+
+        public DateTime? CreateTimeStart { get; set; }
+
+        public string GoodsIDS { get; set; }
+
+        public string GoodsTypeIDS { get; set; }
+
+        public string GroutingLineIDS { get; set; }
+
+        public string GroutingUserIDS { get; set; }
+
+        public int? KilnID { get; set; }
+
+        public string OutProcedureIDS { get; set; }
+
+        public int? ProductionLineID { get; set; }
+
+        public int? RptSProcedureID { get; set; }
+    }
+}

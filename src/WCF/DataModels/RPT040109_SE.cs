@@ -1,0 +1,18 @@
+using System;
+
+namespace Brisalin.LANLEVO.PRD.WCF.DataModels
+{
+    /// <summary>
+    /// Search filter of a report screen.
+    /// </summary>
+    public class RPT040109_SE
+    {
+        public DateTime? CreateTimeEnd { get; set; }
+
+        public DateTime? CreateTimeStart { get; set; }
+
+        public int? KilnID { get; set; }
+
+        public int? RptSProcedureID { get; set; }
+    }
+}

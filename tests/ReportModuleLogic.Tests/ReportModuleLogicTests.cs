@@ -1,0 +1,46 @@
+using System;
+using System.Data;
+using System.Linq;
+using Brisalin.LANLEVO.PRD.Basics.BaseResources.Constant;
+using Brisalin.LANLEVO.PRD.WCF.DataModels;
+using Xunit;
+using Logic = Brisalin.LANLEVO.PRD.Service.ReportModuleLogic.ReportModuleLogic;
+
+namespace ReportModuleLogic.Tests
+{
+    /// <summary>
+    /// The reports of src/ReportModuleLogic.cs, on the seed tests/data/files01.csv.
+    /// </summary>
+    public class ReportModuleLogicTests
+    {
+        public ReportModuleLogicTests()
+        {
+            TestData.Load("files01");
+        }
+
+        [Fact]
+        public void J1_DailyCastingRecords_OfTheUsersLinesOnly()
+        {
+            ServiceResultEntity result = Logic.GetRPT010101SData(TestData.User, new RPT010101_SE());
+
+            DataTable dt = result.Data.Tables[0];
+            Assert.Equal(new[] { "L01-02", "L01-01" }, dt.Rows.Cast<DataRow>().Select(r => (string)r["GroutingMouldCode"]));
+            Assert.Equal("商标B", dt.Rows[0]["LogoCodeName"]);
+            Assert.Equal("停模", dt.Rows[0]["NoGroutingRreason"]);
+            Assert.Equal("商标A[LA]", dt.Rows[1]["LogoCodeName"]);
+        }
+
+        [Fact]
+        public void J1_Filters_NarrowTheRecords_AndNoMatchIsNoData()
+        {
+            RPT010101_SE se = new RPT010101_SE { GoodsTypeIDS = "001001", BarCodeFlag = "1", GroutingBatchNo = 1, DeliverFlag = "1" };
+            DataTable dt = Logic.GetRPT010101SData(TestData.User, se).Data.Tables[0];
+            Assert.Equal("B0001", Assert.Single(dt.Rows.Cast<DataRow>())["Barcode"]);
+
+            se = new RPT010101_SE { GroutingDateStart = new DateTime(2026, 3, 3) };
+            ServiceResultEntity result = Logic.GetRPT010101SData(TestData.User, se);
+            Assert.Equal(ServiceResultStatus.NoData, result.Status);
+            Assert.Null(result.Data);
+        }
+    }
+}
