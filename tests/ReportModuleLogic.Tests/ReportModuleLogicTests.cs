@@ -3,6 +3,7 @@ using System.Data;
 using System.Linq;
 using Brisalin.LANLEVO.PRD.Basics.BaseResources.Constant;
 using Brisalin.LANLEVO.PRD.WCF.DataModels;
+using Brisalin.LANLEVO.PRD.WCF.DataModels.ReportModule;
 using Xunit;
 using Logic = Brisalin.LANLEVO.PRD.Service.ReportModuleLogic.ReportModuleLogic;
 
@@ -41,6 +42,25 @@ namespace ReportModuleLogic.Tests
             ServiceResultEntity result = Logic.GetRPT010101SData(TestData.User, se);
             Assert.Equal(ServiceResultStatus.NoData, result.Status);
             Assert.Null(result.Data);
+        }
+
+        [Fact]
+        public void J15_BarcodeTracking_CastingThenItsProductionRecords()
+        {
+            ServiceResultEntity result = Logic.GetRPT020101SData(TestData.User, new RPT020101_SE { Barcode = "B0001" });
+
+            Assert.Equal("L01-01", Assert.Single(result.Data.Tables[0].Rows.Cast<DataRow>())["groutingmouldcode"]);
+            Assert.Equal(new[] { "修坯", "施釉" }, result.Data.Tables[1].Rows.Cast<DataRow>().Select(r => (string)r["procedurename"]));
+
+            Assert.Equal(ServiceResultStatus.NoData, Logic.GetRPT020101SData(TestData.User, new RPT020101_SE { Barcode = "B9999" }).Status);
+        }
+
+        [Fact]
+        public void J15_DetailModule_ReturnsTheAccountsRecordsUnchanged()
+        {
+            DataSet ds = Logic.GetSearchGoodsFollowingDetailModule(new SearchGoodsFollowingEntity(), TestData.User);
+
+            Assert.Equal(new[] { "施釉", "修坯" }, ds.Tables[0].Rows.Cast<DataRow>().Select(r => (string)r["procedurename"]));
         }
     }
 }
