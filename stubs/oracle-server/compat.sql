@@ -72,3 +72,8 @@ CREATE OPERATOR public./ (LEFTARG = integer, RIGHTARG = integer, FUNCTION = publ
 CREATE OPERATOR public./ (LEFTARG = bigint, RIGHTARG = bigint, FUNCTION = public.oracle_divide);
 CREATE OPERATOR public./ (LEFTARG = integer, RIGHTARG = bigint, FUNCTION = public.oracle_divide);
 CREATE OPERATOR public./ (LEFTARG = bigint, RIGHTARG = integer, FUNCTION = public.oracle_divide);
+
+-- decode whose first result is a string and whose default is a number: Oracle gives the
+-- result the first result's type, so the number comes back as a string.
+CREATE FUNCTION public.decode(anycompatible, anycompatible, text, numeric) RETURNS text
+  LANGUAGE sql IMMUTABLE AS $$ SELECT CASE WHEN $1 IS NOT DISTINCT FROM $2 THEN $3 ELSE $4::text END $$;
