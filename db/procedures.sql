@@ -34,3 +34,243 @@ BEGIN
      WHERE pd.barcode = in_barCode AND pd.accountid = in_accountID AND pd.valueflag = 1
      ORDER BY pd.createtime, pd.productiondataid;
 END $$;
+
+-- ============================================================================================
+-- src/ReportModuleLogic.23.cs, src/ReportModuleLogic.24.cs
+-- ============================================================================================
+
+-- Goods of an account that pass the goods filters (type code at the start, goods code
+-- anywhere), each with its second-level type: the type whose 6-character code starts its own.
+CREATE FUNCTION rpt_goods(in_AccountID numeric, in_GoodsTypeCode varchar, in_GoodsCode varchar)
+RETURNS TABLE (goodsid numeric, goodscode varchar, goodsname varchar, goodstypeid2 numeric, goodstypename2 varchar)
+LANGUAGE sql STABLE AS $$
+  SELECT g.goodsid, g.goodscode, g.goodsname, gt2.goodstypeid, gt2.goodstypename
+    FROM tp_mst_goods g
+   INNER JOIN tp_mst_goodstype gt ON gt.goodstypeid = g.goodstypeid
+    LEFT JOIN tp_mst_goodstype gt2 ON gt2.accountid = g.accountid AND gt2.goodstypecode = left(gt.goodstypecode, 6)
+   WHERE g.accountid = in_AccountID
+     AND (in_GoodsTypeCode IS NULL OR strpos(gt.goodstypecode, in_GoodsTypeCode) = 1)
+     AND (in_GoodsCode IS NULL OR strpos(g.goodscode, in_GoodsCode) > 0)
+$$;
+
+-- Mould tracking: the placements of the mould with this barcode on the account's casting
+-- lines, oldest first, then its casting records in the order they were made.
+CREATE PROCEDURE PRO_RPT_GetMouldTracking(in_AccountID numeric, in_MouldBarcode varchar,
+  OUT out_Data refcursor, OUT out_Tracking refcursor)
+LANGUAGE plpgsql AS $$
+BEGIN
+  OPEN out_Data FOR
+    SELECT gld.mouldcode, gl.groutinglinecode, gld.groutingmouldcode, g.goodscode, g.goodsname,
+           gms.gmouldstatusname, gld.beginuseddate, gld.enduseddate, gld.standardgroutingcount,
+           gld.groutingcount
+      FROM tp_pc_groutinglinedetail gld
+     INNER JOIN tp_pc_groutingline gl ON gl.groutinglineid = gld.groutinglineid
+      LEFT JOIN tp_mst_goods g ON g.goodsid = gld.goodsid
+      LEFT JOIN tp_sys_gmouldstatus gms ON gms.gmouldstatusid = gld.gmouldstatus
+     WHERE gl.accountid = in_AccountID AND gld.mouldcode = in_MouldBarcode
+     ORDER BY gld.beginuseddate, gld.groutinglinedetailid;
+  OPEN out_Tracking FOR
+    SELECT gdd.groutingdate, gdd.groutinglinecode, gdd.groutingmouldcode, gdd.goodscode,
+           gdd.usercode, gdd.groutingcount, gdd.groutingflag, gdd.barcode, gdd.scrapflag,
+           gdd.deliverflag, gdd.delivertime
+      FROM tp_pm_groutingdailydetail gdd
+     WHERE gdd.accountid = in_AccountID AND gdd.valueflag = 1 AND gdd.mouldcode = in_MouldBarcode
+     ORDER BY gdd.groutingdate, gdd.groutingdailydetailid;
+END $$;
+
+-- The mould placements on the account's casting lines that were in use in a period (a bound
+-- left null is open), of the goods that pass the filters (type code at the start, goods code
+-- anywhere, the id list in_GoodsIDs ("1,2"), the id in_GoodsID), with the pieces cast on each in
+-- the period.
+CREATE FUNCTION rpt_mould_use(in_AccountID numeric, in_begin timestamp, in_end timestamp,
+  in_GoodsTypeCode varchar, in_GoodsCode varchar, in_GoodsIDs varchar, in_GoodsID numeric)
+RETURNS TABLE (groutinglinedetailid numeric, mouldcode varchar, groutinglinecode varchar,
+               groutingmouldcode varchar, gmouldstatus numeric, beginuseddate timestamp,
+               enduseddate timestamp, goodsid numeric, goodscode varchar, goodsname varchar,
+               groutingnum bigint)
+LANGUAGE sql STABLE AS $$
+  SELECT gld.groutinglinedetailid, gld.mouldcode, gl.groutinglinecode, gld.groutingmouldcode,
+         gld.gmouldstatus, gld.beginuseddate, gld.enduseddate, g.goodsid, g.goodscode, g.goodsname,
+         (SELECT count(*) FROM tp_pm_groutingdailydetail gdd
+           WHERE gdd.groutinglinedetailid = gld.groutinglinedetailid AND gdd.accountid = in_AccountID
+             AND gdd.valueflag = 1 AND gdd.groutingflag = 1
+             AND (in_begin IS NULL OR gdd.groutingdate >= in_begin)
+             AND (in_end IS NULL OR gdd.groutingdate <= in_end))
+    FROM tp_pc_groutinglinedetail gld
+   INNER JOIN tp_pc_groutingline gl ON gl.groutinglineid = gld.groutinglineid
+   INNER JOIN rpt_goods(in_AccountID, in_GoodsTypeCode, in_GoodsCode) g ON g.goodsid = gld.goodsid
+   WHERE gl.accountid = in_AccountID
+     AND (in_GoodsIDs IS NULL OR strpos(',' || in_GoodsIDs || ',', ',' || g.goodsid::text || ',') > 0)
+     AND (in_GoodsID IS NULL OR g.goodsid = in_GoodsID)
+     AND (in_end IS NULL OR gld.beginuseddate <= in_end)
+     AND (in_begin IS NULL OR gld.enduseddate IS NULL OR gld.enduseddate >= in_begin)
+$$;
+
+-- Mould summary over a period: the dates given, else the month in_YYYYMM (yyyymm). in_Type 2
+-- gives one row per mould placement in use (rpt_mould_use); any other value one row per goods,
+-- counting its placements in use, those begun and those ended in the period and the pieces
+-- cast, and a 合计 row.
+CREATE PROCEDURE PRO_RPT_GetMould_SUM(in_AccountID numeric, in_YYYYMM varchar,
+  in_DateBegin timestamp, in_DateEnd timestamp, in_GoodsTypeCode varchar, in_GoodsCode varchar,
+  in_GoodsIDs varchar, in_GoodsID numeric, in_Type numeric, OUT out_Data refcursor)
+LANGUAGE plpgsql AS $$
+DECLARE
+  v_month timestamp := to_timestamp(in_YYYYMM, 'YYYYMM')::timestamp;
+  v_begin timestamp := coalesce(in_DateBegin, v_month);
+  v_end timestamp := coalesce(in_DateEnd, v_month + interval '1 month' - interval '1 second');
+BEGIN
+  IF in_Type = 2 THEN
+    OPEN out_Data FOR
+      SELECT m.goodscode, m.mouldcode, m.groutinglinecode, m.groutingmouldcode,
+             gms.gmouldstatusname, m.beginuseddate, m.enduseddate, m.groutingnum
+        FROM rpt_mould_use(in_AccountID, v_begin, v_end, in_GoodsTypeCode, in_GoodsCode, in_GoodsIDs, in_GoodsID) m
+        LEFT JOIN tp_sys_gmouldstatus gms ON gms.gmouldstatusid = m.gmouldstatus
+       ORDER BY m.goodscode, m.mouldcode, m.beginuseddate;
+  ELSE
+    OPEN out_Data FOR
+      SELECT grouping(m.goodsid) gid, m.goodsid,
+             CASE WHEN grouping(m.goodsid) = 1 THEN '合计' ELSE m.goodscode END goodscode,
+             m.goodsname,
+             count(*) mouldcount,
+             count(*) FILTER (WHERE m.beginuseddate >= v_begin) newmouldcount,
+             count(*) FILTER (WHERE m.enduseddate <= v_end) endmouldcount,
+             sum(m.groutingnum) groutingnum,
+             round(sum(m.groutingnum) / count(*), 2) avggroutingnum
+        FROM rpt_mould_use(in_AccountID, v_begin, v_end, in_GoodsTypeCode, in_GoodsCode, in_GoodsIDs, in_GoodsID) m
+       GROUP BY GROUPING SETS ((m.goodsid, m.goodscode, m.goodsname), ())
+       ORDER BY grouping(m.goodsid), m.goodscode;
+  END IF;
+END $$;
+
+-- Scrap summary: the account's valid, audited scrap reports made in the period (a bound left
+-- null is open), counted per procedure that reported them and goods, with a 合计 row per
+-- procedure and a 总计 row. Lists in_scrapTypes ("0,2"), in_ProcedureIDs and in_GoodsIDs
+-- select scrap types, procedures and goods; in_GoodsID one goods; type code matches at the start.
+CREATE PROCEDURE PRO_RPT_scrap_sum(in_AccountID numeric, in_DateBegin timestamp,
+  in_DateEnd timestamp, in_scrapTypes varchar, in_ProcedureIDs varchar, in_GoodsTypeCode varchar,
+  in_GoodsIDs varchar, in_GoodsID numeric, OUT out_Data refcursor)
+LANGUAGE plpgsql AS $$
+BEGIN
+  OPEN out_Data FOR
+    SELECT grouping(p.procedureid, g.goodsid) gid, p.procedureid,
+           CASE grouping(p.procedureid, g.goodsid) WHEN 3 THEN '总计'
+                WHEN 1 THEN '合计[' || p.procedurename || ']' ELSE p.procedurename END procedurename,
+           g.goodsid, g.goodscode, g.goodsname, count(*) scrapcount
+      FROM tp_pm_scrapproduct sp
+     INNER JOIN tp_pc_procedure p ON p.procedureid = sp.procedureid
+     INNER JOIN rpt_goods(in_AccountID, in_GoodsTypeCode, NULL) g ON g.goodsid = sp.goodsid
+     WHERE sp.accountid = in_AccountID AND sp.valueflag = '1' AND sp.auditstatus = 1
+       AND (in_DateBegin IS NULL OR sp.createtime >= in_DateBegin)
+       AND (in_DateEnd IS NULL OR sp.createtime <= in_DateEnd)
+       AND (in_scrapTypes IS NULL OR strpos(',' || in_scrapTypes || ',', ',' || sp.scraptype || ',') > 0)
+       AND (in_ProcedureIDs IS NULL OR strpos(',' || in_ProcedureIDs || ',', ',' || sp.procedureid::text || ',') > 0)
+       AND (in_GoodsIDs IS NULL OR strpos(',' || in_GoodsIDs || ',', ',' || sp.goodsid::text || ',') > 0)
+       AND (in_GoodsID IS NULL OR sp.goodsid = in_GoodsID)
+     GROUP BY GROUPING SETS ((p.displayno, p.procedureid, p.procedurename, g.goodsid, g.goodscode, g.goodsname),
+                             (p.displayno, p.procedureid, p.procedurename), ())
+     ORDER BY grouping(p.procedureid), p.displayno, grouping(g.goodsid), g.goodscode;
+END $$;
+
+-- Scrap charged to procedures, for the technology-department reports: each valid, audited scrap
+-- report of the account made in the period, once per responsible procedure f (NULL when it has
+-- none), with d the share of the piece charged to f (one piece split evenly over its
+-- responsible procedures) and c the part of d that falls on the procedure that reported the
+-- scrap (pid) itself. The departments are those of the procedures (tp_pc_procedure.tecdepid).
+CREATE FUNCTION rpt_tecdep_scrap(in_AccountID numeric, in_datetimebegin timestamp, in_datetimeend timestamp)
+RETURNS TABLE (scrapproductid numeric, barcode varchar, goodsid numeric, createtime timestamp,
+               pid numeric, f numeric, d numeric, c numeric)
+LANGUAGE sql STABLE AS $$
+  SELECT sp.scrapproductid, sp.barcode, sp.goodsid, sp.createtime, sp.procedureid, rp.procedureid,
+         trim_scale(1.0 / count(*) OVER (PARTITION BY sp.scrapproductid)),
+         CASE WHEN rp.procedureid = sp.procedureid THEN trim_scale(1.0 / count(*) OVER (PARTITION BY sp.scrapproductid)) ELSE 0 END
+    FROM tp_pm_scrapproduct sp
+    LEFT JOIN tp_pm_responprocedure rp ON rp.scrapproductid = sp.scrapproductid
+   WHERE sp.accountid = in_AccountID AND sp.valueflag = '1' AND sp.auditstatus = 1
+     AND sp.createtime BETWEEN in_datetimebegin AND in_datetimeend
+$$;
+
+-- Technology-department scrap summary: the scrap charged (d) per department of the
+-- responsible procedure and goods, with a 小计 row per department and a 总计 row; on goods rows
+-- also the pieces of the goods cast in the period (gc) and d per piece cast (gcc). in_ptid, the
+-- transfer template chosen on the screen, has no link to departments in this schema and is not
+-- used.
+CREATE PROCEDURE PRO_RPT_TECDEP_SCRAP_SUM(in_AccountID numeric, in_ptid numeric,
+  in_datetimebegin timestamp, in_datetimeend timestamp, in_GoodsTypeCode varchar,
+  in_GoodsCode varchar, OUT out_Data refcursor)
+LANGUAGE plpgsql AS $$
+BEGIN
+  OPEN out_Data FOR
+    SELECT t.gid, t.tecdepid,
+           CASE t.gid WHEN 3 THEN '总计' WHEN 1 THEN '小计[' || t.tecdepname || ']' ELSE t.tecdepname END tecdepname,
+           t.goodsid, t.goodscode, t.goodsname, t.d, gg.gc,
+           CASE WHEN t.gid = 0 AND gg.gc > 0 THEN round(t.d / gg.gc, 4) END gcc
+      FROM (SELECT grouping(td.id, g.goodsid) gid, td.id tecdepid, td.name tecdepname, td.displayno,
+                   g.goodsid, g.goodscode, g.goodsname, sum(s.d) d
+              FROM rpt_tecdep_scrap(in_AccountID, in_datetimebegin, in_datetimeend) s
+             INNER JOIN rpt_goods(in_AccountID, in_GoodsTypeCode, in_GoodsCode) g ON g.goodsid = s.goodsid
+              LEFT JOIN tp_pc_procedure p ON p.procedureid = s.f
+              LEFT JOIN tp_mst_tecdep td ON td.id = p.tecdepid
+             GROUP BY GROUPING SETS ((td.displayno, td.id, td.name, g.goodsid, g.goodscode, g.goodsname),
+                                     (td.displayno, td.id, td.name), ())) t
+      LEFT JOIN (SELECT gdd.goodsid, count(*) gc
+                   FROM tp_pm_groutingdailydetail gdd
+                  WHERE gdd.accountid = in_AccountID AND gdd.valueflag = 1 AND gdd.groutingflag = 1
+                    AND gdd.groutingdate BETWEEN in_datetimebegin AND in_datetimeend
+                  GROUP BY gdd.goodsid) gg ON gg.goodsid = t.goodsid AND t.gid = 0
+     ORDER BY t.gid = 3, t.displayno, t.gid, t.goodscode;
+END $$;
+
+-- Detail of the technology-department scrap summary: the scrap reports behind it, one row per
+-- responsible procedure with its department and the share d, for the goods in_GoodsID (all
+-- goods when NULL). in_ptid is not used, as in the summary.
+CREATE PROCEDURE PRO_RPT_TECDEP_SCRAP_SUMDETAIL(in_AccountID numeric, in_ptid numeric,
+  in_datetimebegin timestamp, in_datetimeend timestamp, in_GoodsTypeCode varchar,
+  in_GoodsCode varchar, in_GoodsID varchar, OUT out_Data refcursor)
+LANGUAGE plpgsql AS $$
+BEGIN
+  OPEN out_Data FOR
+    SELECT s.barcode, g.goodscode, g.goodsname, s.createtime, sp.procedurename,
+           rp.procedurename responprocedurename, td.name tecdepname, s.d
+      FROM rpt_tecdep_scrap(in_AccountID, in_datetimebegin, in_datetimeend) s
+     INNER JOIN rpt_goods(in_AccountID, in_GoodsTypeCode, in_GoodsCode) g ON g.goodsid = s.goodsid
+     INNER JOIN tp_pc_procedure sp ON sp.procedureid = s.pid
+      LEFT JOIN tp_pc_procedure rp ON rp.procedureid = s.f
+      LEFT JOIN tp_mst_tecdep td ON td.id = rp.tecdepid
+     WHERE in_GoodsID IS NULL OR s.goodsid = in_GoodsID::numeric
+     ORDER BY s.createtime, s.barcode, td.displayno;
+END $$;
+
+-- Semi-finished scrap man-hours: fills TMP_RPT_TECDEP_T (the goods that pass the filters, each
+-- under its second-level type), TMP_RPT_TECDEP_S (the account's procedures and their
+-- departments) and TMP_RPT_TECDEP_G (the scrap charged, as in rpt_tecdep_scrap), which the
+-- caller's next query in the same transaction reads, and returns the semi-finished technology
+-- departments (technologyflag '1') of those procedures, which become that query's columns.
+-- The tables stand in for Oracle's global temporary tables: rows private to the transaction,
+-- as temporary tables of the same names, dropped at commit, that come first in the search path.
+-- in_ptid is not used, as in the summary.
+CREATE PROCEDURE PRO_RPT_TECDEP_SCRAP_SUM_semi(in_AccountID numeric, in_ptid numeric,
+  in_datetimebegin timestamp, in_datetimeend timestamp, in_GoodsTypeCode varchar,
+  in_GoodsCode varchar, OUT out_Data refcursor)
+LANGUAGE plpgsql AS $$
+BEGIN
+  CREATE TEMP TABLE IF NOT EXISTS tmp_rpt_tecdep_t (LIKE public.tmp_rpt_tecdep_t) ON COMMIT DROP;
+  CREATE TEMP TABLE IF NOT EXISTS tmp_rpt_tecdep_s (LIKE public.tmp_rpt_tecdep_s) ON COMMIT DROP;
+  CREATE TEMP TABLE IF NOT EXISTS tmp_rpt_tecdep_g (LIKE public.tmp_rpt_tecdep_g) ON COMMIT DROP;
+  DELETE FROM tmp_rpt_tecdep_t;
+  DELETE FROM tmp_rpt_tecdep_s;
+  DELETE FROM tmp_rpt_tecdep_g;
+  INSERT INTO tmp_rpt_tecdep_t (goodsid, tecdepid, tecdepname)
+    SELECT g.goodsid, g.goodstypeid2, g.goodstypename2
+      FROM rpt_goods(in_AccountID, in_GoodsTypeCode, in_GoodsCode) g;
+  INSERT INTO tmp_rpt_tecdep_s (procedureid, intecdepid)
+    SELECT p.procedureid, p.tecdepid FROM tp_pc_procedure p
+     WHERE p.accountid = in_AccountID AND p.tecdepid IS NOT NULL;
+  INSERT INTO tmp_rpt_tecdep_g (goodsid, pid, f, d, c)
+    SELECT s.goodsid, s.pid, s.f, s.d, s.c
+      FROM rpt_tecdep_scrap(in_AccountID, in_datetimebegin, in_datetimeend) s
+     WHERE s.goodsid IN (SELECT t.goodsid FROM tmp_rpt_tecdep_t t);
+  OPEN out_Data FOR
+    SELECT td.id, td.name FROM tp_mst_tecdep td
+     WHERE td.technologyflag = '1' AND td.id IN (SELECT s.intecdepid FROM tmp_rpt_tecdep_s s)
+     ORDER BY td.displayno;
+END $$;

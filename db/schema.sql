@@ -279,6 +279,7 @@ create table tp_pc_procedure (
     procedureid numeric,
     procedurename varchar,
     productionlineid numeric,
+    tecdepid numeric,
     valueflag char(1)
 );
 
