@@ -62,6 +62,8 @@ BEGIN
        AND (in_semiTestDateStart IS NULL OR sc.semichecktime >= in_semiTestDateStart::timestamp)
        AND (in_semiTestDateEnd IS NULL OR sc.semichecktime <= in_semiTestDateEnd::timestamp)
      ORDER BY sc.semichecktime, sc.barcode;
+END $$;
+
 -- ============================================================================================
 -- src/ReportModuleLogic.23.cs, src/ReportModuleLogic.24.cs
 -- ============================================================================================
