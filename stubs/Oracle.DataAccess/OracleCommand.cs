@@ -8,6 +8,7 @@ using System.Data;
 using System.Globalization;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using Npgsql;
 using NpgsqlTypes;
 
@@ -137,8 +138,9 @@ namespace Oracle.DataAccess.Client
             }
         }
 
-        // Oracle's NUMBER comes back as decimal whatever PostgreSQL's integer or float type, and a
-        // repeated column name gets a number, as ADO.NET's Fill does.
+        // Oracle's NUMBER comes back as decimal whatever PostgreSQL's integer or float type, a
+        // repeated column name gets a number, and the rows come back unchanged (not added), as
+        // ADO.NET's Fill does.
         private static int ReadTable(NpgsqlDataReader reader, DataSet ds)
         {
             DataTable table = new DataTable(ds.Tables.Count == 0 ? "Table" : "Table" + ds.Tables.Count);
@@ -168,6 +170,7 @@ namespace Oracle.DataAccess.Client
                 table.Rows.Add(values);
                 rows++;
             }
+            table.AcceptChanges();
             ds.Tables.Add(table);
             return rows;
         }
@@ -175,6 +178,11 @@ namespace Oracle.DataAccess.Client
         // With BindByName each :name takes the parameter of that name, matched without case and
         // with or without its colon; a name repeated in the text binds every occurrence, and a
         // name listed twice binds once. Without it, the n-th placeholder takes the n-th parameter.
+        // Oracle needs no type for a bind that is only tested for NULL (":x IS NULL OR ..."), but
+        // PostgreSQL can't infer one there: that occurrence gets its own copy of the value, as text
+        // where it would go untyped.
+        private static readonly Regex NullTest = new Regex(@"\G\s+is\s+(not\s+)?null\b", RegexOptions.IgnoreCase);
+
         private NpgsqlCommand BuildText()
         {
             string sql = OracleSqlRewriter.Rewrite(CommandText);
@@ -199,7 +207,8 @@ namespace Oracle.DataAccess.Client
                         j++;
                     }
                     string name = Normalize(sql.Substring(i + 1, j - i - 1));
-                    int index = BindByName ? bound.IndexOf(name) : -1;
+                    bool nullTest = NullTest.Match(sql, j).Success;
+                    int index = BindByName && !nullTest ? bound.IndexOf(name) : -1;
                     if (index < 0)
                     {
                         IDataParameter p = BindByName
@@ -209,8 +218,13 @@ namespace Oracle.DataAccess.Client
                         {
                             throw new InvalidOperationException("ORA-01008: not all variables bound (" + name + ")");
                         }
-                        bound.Add(name);
-                        cmd.Parameters.Add(ToNpgsql((OracleParameter)p));
+                        bound.Add(nullTest ? null : name);
+                        NpgsqlParameter np = ToNpgsql((OracleParameter)p);
+                        if (nullTest && np.NpgsqlDbType == NpgsqlDbType.Unknown)
+                        {
+                            np.NpgsqlDbType = NpgsqlDbType.Text;
+                        }
+                        cmd.Parameters.Add(np);
                         index = bound.Count - 1;
                     }
                     text.Append('$').Append(index + 1);

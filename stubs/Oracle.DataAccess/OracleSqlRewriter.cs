@@ -12,6 +12,7 @@ namespace Oracle.DataAccess.Client
         {
             sql = Regex.Replace(sql, @"\bgrouping_id\s*\(", "grouping(", RegexOptions.IgnoreCase);
             sql = RewriteListagg(sql);
+            sql = RewritePivot(sql);
             sql = Regex.Replace(sql, @"^(\s*)DELETE\s+(?!FROM\b)", "$1DELETE FROM ", RegexOptions.IgnoreCase);
             sql = RewriteUpdateSetAlias(sql);
             sql = RewriteGrandTotal(sql);
