@@ -243,6 +243,7 @@ create table tp_pc_groutingline (
     gmouldtypeid numeric,
     groutinglinecode varchar,
     groutinglineid numeric,
+    groutinglinename varchar,
     groutinglineno varchar,
     mouldquantity numeric,
     remarks varchar,
