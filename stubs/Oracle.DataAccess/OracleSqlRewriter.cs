@@ -16,6 +16,8 @@ namespace Oracle.DataAccess.Client
             sql = Regex.Replace(sql, @"^(\s*)DELETE\s+(?!FROM\b)", "$1DELETE FROM ", RegexOptions.IgnoreCase);
             sql = RewriteUpdateSetAlias(sql);
             sql = RewriteGrandTotal(sql);
+            sql = RewriteNumberKeyword(sql);
+            sql = RewriteSubqueryAlias(sql);
             return sql;
         }
 
