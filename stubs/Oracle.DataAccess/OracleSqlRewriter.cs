@@ -18,6 +18,7 @@ namespace Oracle.DataAccess.Client
             sql = RewriteGrandTotal(sql);
             sql = RewriteNumberKeyword(sql);
             sql = RewriteSubqueryAlias(sql);
+            sql = RewriteDistinctOrderBy(sql);
             return sql;
         }
 
