@@ -222,11 +222,9 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
                 str += @"      and pd.createtime>=:groutingDateStart ";
                 parameters.Add(new OracleParameter(":groutingDateStart", OracleDbType.Date, se.beginCreateTime.Value, ParameterDirection.Input));
             }
-            // This subquery filters on AccountID = 1 as a literal, not on the :AccountID bind used
-            // by the other subqueries.
             str += @"
                                         and pd.procedureid = 11
-                                        and pd.AccountID = 1) pdbc
+                                        and pd.AccountID = :AccountID) pdbc
                                left join (select kcbc.barcode,
                                                 kcbc.kilncarbatchno,
                                                 kcbc.goodsleveltypeid,
