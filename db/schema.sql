@@ -201,7 +201,9 @@ create table tp_mst_tecdep (
 );
 
 create table tp_mst_thermometer (
-    thermometerid numeric
+    thermometercode varchar,
+    thermometerid numeric,
+    thermometername varchar
 );
 
 create table tp_mst_unitprice (
@@ -321,6 +323,8 @@ create table tp_pm_barcoderecord (
 
 create table tp_pm_celsiusrecord (
     accountid numeric,
+    celsius numeric,
+    celsiusrecordid numeric,
     createtime timestamp(0),
     recorddate timestamp(0),
     remarks varchar,
@@ -609,9 +613,11 @@ create table tp_pm_productiondata (
     groutinguserid numeric,
     ispublicbody char(1),
     isrefire char(1),
+    isreworkflag char(1),
     kilncarbatchno varchar,
     kilncarcode varchar,
     kilncarid numeric,
+    kilncarposition numeric,
     kilncode varchar,
     kilnid numeric,
     logoid numeric,

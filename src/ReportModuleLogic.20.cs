@@ -128,11 +128,9 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
                                 ";
             if (!string.IsNullOrEmpty(se.CProcedureIDS))
             {
-                // The list filter wraps both the bound list and the column value in commas, so a
-                // code matches only as a whole item: with list "A1,B2", code "A1" matches but "A"
-                // does not. The list is matched against procedure codes here, while the other
-                // procedure filters match against IDs.
-                sql += " AND instr(','||:CProcedureIDS||',',','||p.PROCEDURECODE||',')>0 ";
+                // The list filter wraps both the bound list and the column value in commas, so an
+                // id matches only as a whole item: with list "3,12", id 12 matches but 1 does not.
+                sql += " AND instr(','||:CProcedureIDS||',',','||p.PROCEDUREID||',')>0 ";
                 parameters.Add(new OracleParameter(":CProcedureIDS", OracleDbType.NVarchar2, se.CProcedureIDS, ParameterDirection.Input));
             }
             //完成时间    
@@ -318,7 +316,6 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
 	                    to_char(count( sr.SEMIREWORKID )) GOODSCOUNT --AS 返修数量
                     FROM
 	                    TP_PM_SEMIREWORK sr
-	                    LEFT JOIN TP_PM_SEMIREWORKDEFECT srd ON sr.SEMIREWORKID = srd.SEMIREWORKID
 	                    LEFT JOIN TP_MST_GOODS g ON sr.GOODSID = g.GOODSID
                     WHERE
 	                    sr.VALUEFLAG = '1' 
@@ -341,8 +338,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
                 //正常返回
                 reEntity.Data = new DataSet();
                 // Unlike the list report, an empty result is still returned as a table. With no
-                // matching rows the grand-total grouping still yields one row with a count of "0",
-                // because the count is turned into text.
+                // matching rows it has no rows: Oracle gives no grand-total row over no rows.
                 reEntity.Data.Tables.Add(dt);
                 return reEntity;
             }

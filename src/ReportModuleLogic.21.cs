@@ -67,7 +67,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
                                     SemiCheckDefect.DefectCode,
                                     SemiCheckDefect.DefectName as DefectName1,
                                     concat(SemiCheckDefect.DefectCode||'->',SemiCheckDefect.DefectName) as DefectName,
-                                    SemiCheckDefect.DefectPositionName,
+                                    SemiCheckDefect.DefectPositionName as DefectPositionName1,
                                     SemiCheckDefect.DefectPositionCode,
                                     concat(SemiCheckDefect.DefectPositionCode||'->',SemiCheckDefect.DefectPositionName) as DefectPositionName,
                                     Procedure.ProcedureName,

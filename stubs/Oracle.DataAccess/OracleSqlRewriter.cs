@@ -14,6 +14,8 @@ namespace Oracle.DataAccess.Client
             sql = RewriteListagg(sql);
             sql = Regex.Replace(sql, @"^(\s*)DELETE\s+(?!FROM\b)", "$1DELETE FROM ", RegexOptions.IgnoreCase);
             sql = RewriteUpdateSetAlias(sql);
+            sql = RewriteGrandTotal(sql);
+            sql = RewriteEmptyStringComparison(sql);
             return sql;
         }
 
