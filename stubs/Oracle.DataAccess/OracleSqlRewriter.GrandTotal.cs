@@ -16,7 +16,7 @@ namespace Oracle.DataAccess.Client
             {
                 int close = Close(sql, m.Index + m.Length - 1);
                 bool grandTotal = !m.Value.StartsWith("grouping", System.StringComparison.OrdinalIgnoreCase)
-                    || SplitArgs(sql.Substring(m.Index + m.Length, close - m.Index - m.Length)).Contains("()");
+                    || SplitArgs(sql.Substring(m.Index + m.Length, close - m.Index - m.Length)).Exists(a => Regex.IsMatch(a, @"^\(\s*\)$"));
                 int i = close + 1;
                 int depth = 0;
                 Match stop = Match.Empty;

@@ -19,6 +19,7 @@ namespace Oracle.DataAccess.Client
             sql = RewriteNumberKeyword(sql);
             sql = RewriteSubqueryAlias(sql);
             sql = RewriteDistinctOrderBy(sql);
+            sql = RewriteEmptyStringComparison(sql);
             return sql;
         }
 
