@@ -139,9 +139,6 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
             ON uu.userid = sp.Updateuserid
          INNER JOIN tp_sys_AuditStatus A
             ON A.AuditStatusid = sp.AuditStatus
-          LEFT JOIN tp_mst_goodslevel gl
-            ON gl.goodsleveltypeid = 8
-           AND gl.accountid = 1
           LEFT JOIN tp_mst_user AU
             ON au.userid = sp.auditor
           LEFT JOIN TP_PM_ResponProcedure rp

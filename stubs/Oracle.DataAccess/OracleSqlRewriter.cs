@@ -15,6 +15,7 @@ namespace Oracle.DataAccess.Client
             sql = Regex.Replace(sql, @"^(\s*)DELETE\s+(?!FROM\b)", "$1DELETE FROM ", RegexOptions.IgnoreCase);
             sql = RewriteUpdateSetAlias(sql);
             sql = RewriteGrandTotal(sql);
+            sql = RewriteNullTestFirst(sql);
             return sql;
         }
 
