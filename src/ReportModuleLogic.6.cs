@@ -445,9 +445,10 @@ select qdgroup.gid,
             if (se.CreateTimeStart.HasValue)
             {
                 sb.Append("    AND pd.createtime >= :CreateTimeStart\n");
-
-                parameters.Add(new OracleParameter(":CreateTimeStart", OracleDbType.Date, se.CreateTimeStart, ParameterDirection.Input));
             }
+            // The grading subquery below always tests :CreateTimeStart, so it is always bound;
+            // without a start date it takes the grades of any date.
+            parameters.Add(new OracleParameter(":CreateTimeStart", OracleDbType.Date, se.CreateTimeStart ?? DateTime.MinValue, ParameterDirection.Input));
             if (se.CreateTimeEnd.HasValue)
             {
                 // Here the end bound is inclusive, unlike in the query above.
