@@ -14,6 +14,7 @@ namespace Oracle.DataAccess.Client
             sql = RewriteListagg(sql);
             sql = Regex.Replace(sql, @"^(\s*)DELETE\s+(?!FROM\b)", "$1DELETE FROM ", RegexOptions.IgnoreCase);
             sql = RewriteUpdateSetAlias(sql);
+            sql = RewriteGrandTotal(sql);
             return sql;
         }
 

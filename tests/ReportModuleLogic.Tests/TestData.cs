@@ -15,7 +15,8 @@ namespace ReportModuleLogic.Tests
     /// <summary>
     /// Loads seed data from tests/data into the stand-in database. A data file holds sections:
     /// a line "[table]", a line of column names, then one line of values per row, comma
-    /// separated; an empty value is NULL. Each load first empties every table.
+    /// separated; an empty value is NULL. Each load first ends the sessions that reports left
+    /// open (some keep their connection or transaction open by design), then empties every table.
     /// </summary>
     public static class TestData
     {
@@ -23,9 +24,15 @@ namespace ReportModuleLogic.Tests
 
         public static void Load(string name)
         {
+            NpgsqlConnection.ClearAllPools();
             using (NpgsqlConnection conn = new NpgsqlConnection(DataManager.ConnectionString))
             {
                 conn.Open();
+                using (NpgsqlCommand terminate = new NpgsqlCommand(
+                    "SELECT pg_terminate_backend(pid) FROM pg_stat_activity WHERE datname = current_database() AND pid <> pg_backend_pid()", conn))
+                {
+                    terminate.ExecuteNonQuery();
+                }
                 using (NpgsqlCommand truncate = new NpgsqlCommand(
                     "DO $$ BEGIN EXECUTE (SELECT 'TRUNCATE ' || string_agg(format('%I', tablename), ', ') FROM pg_tables WHERE schemaname = 'public'); END $$", conn))
                 {

@@ -44,6 +44,7 @@ namespace Brisalin.LANLEVO.PRD.Basics.DataAccess
             }
             DataTable dt = ds.Tables[0];
             ds.Tables.Remove(dt);
+            dt.TableName = string.Empty;
             return dt;
         }
 
