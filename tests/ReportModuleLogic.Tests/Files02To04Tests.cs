@@ -4,6 +4,7 @@ using System.Linq;
 using Brisalin.LANLEVO.PRD.Basics.BaseResources.Constant;
 using Brisalin.LANLEVO.PRD.WCF.DataModels;
 using Xunit;
+using static ReportModuleLogic.Tests.TestData;
 using Logic = Brisalin.LANLEVO.PRD.Service.ReportModuleLogic.ReportModuleLogic;
 
 namespace ReportModuleLogic.Tests
@@ -19,11 +20,6 @@ namespace ReportModuleLogic.Tests
         public Files02To04Tests()
         {
             TestData.Load("files02-04");
-        }
-
-        private static DataRow[] Rows(ServiceResultEntity result)
-        {
-            return result.Data.Tables[0].Rows.Cast<DataRow>().ToArray();
         }
 
         private static DataRow Row(DataRow[] rows, string column, string value)

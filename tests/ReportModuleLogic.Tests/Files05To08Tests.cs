@@ -4,6 +4,7 @@ using System.Linq;
 using Brisalin.LANLEVO.PRD.Basics.BaseResources.Constant;
 using Brisalin.LANLEVO.PRD.WCF.DataModels;
 using Xunit;
+using static ReportModuleLogic.Tests.TestData;
 using Logic = Brisalin.LANLEVO.PRD.Service.ReportModuleLogic.ReportModuleLogic;
 
 namespace ReportModuleLogic.Tests
@@ -24,10 +25,6 @@ namespace ReportModuleLogic.Tests
         }
 
         // The one row whose column holds the value.
-        private static DataRow Row(DataTable dt, string column, string value)
-        {
-            return Assert.Single(dt.Rows.Cast<DataRow>(), r => r[column] as string == value);
-        }
 
         private static string[] Column(DataTable dt, string column)
         {

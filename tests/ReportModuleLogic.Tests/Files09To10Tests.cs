@@ -4,6 +4,7 @@ using System.Linq;
 using Brisalin.LANLEVO.PRD.Basics.BaseResources.Constant;
 using Brisalin.LANLEVO.PRD.WCF.DataModels;
 using Xunit;
+using static ReportModuleLogic.Tests.TestData;
 using Logic = Brisalin.LANLEVO.PRD.Service.ReportModuleLogic.ReportModuleLogic;
 
 namespace ReportModuleLogic.Tests
@@ -16,11 +17,6 @@ namespace ReportModuleLogic.Tests
         public Files09To10Tests()
         {
             TestData.Load("files09-10");
-        }
-
-        private static DataRow Row(DataTable dt, string column, string label)
-        {
-            return dt.Rows.Cast<DataRow>().Single(r => r[column].ToString() == label);
         }
 
         [Fact]

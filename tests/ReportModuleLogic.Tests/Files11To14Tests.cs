@@ -4,6 +4,7 @@ using System.Linq;
 using Brisalin.LANLEVO.PRD.Basics.BaseResources.Constant;
 using Brisalin.LANLEVO.PRD.WCF.DataModels;
 using Xunit;
+using static ReportModuleLogic.Tests.TestData;
 using Logic = Brisalin.LANLEVO.PRD.Service.ReportModuleLogic.ReportModuleLogic;
 
 namespace ReportModuleLogic.Tests
@@ -22,10 +23,6 @@ namespace ReportModuleLogic.Tests
         }
 
         // The one row whose column holds the label.
-        private static DataRow Row(DataTable dt, string column, string label)
-        {
-            return Assert.Single(dt.Rows.Cast<DataRow>(), r => r[column] as string == label);
-        }
 
         private static int Count(DataTable dt, string column, string label)
         {

@@ -5,6 +5,7 @@ using Brisalin.LANLEVO.PRD.Basics.BaseResources.Constant;
 using Brisalin.LANLEVO.PRD.Basics.BaseResources.Entities;
 using Brisalin.LANLEVO.PRD.WCF.DataModels;
 using Xunit;
+using static ReportModuleLogic.Tests.TestData;
 using Logic = Brisalin.LANLEVO.PRD.Service.ReportModuleLogic.ReportModuleLogic;
 
 namespace ReportModuleLogic.Tests
@@ -17,11 +18,6 @@ namespace ReportModuleLogic.Tests
         public Files15To16Tests()
         {
             TestData.Load("files15-16");
-        }
-
-        private static DataRow[] Rows(ServiceResultEntity result)
-        {
-            return result.Data.Tables[0].Rows.Cast<DataRow>().ToArray();
         }
 
         private static object Count(ServiceResultEntity result, string labelColumn, string label, string countColumn)

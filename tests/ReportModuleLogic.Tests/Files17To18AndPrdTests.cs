@@ -5,6 +5,7 @@ using Brisalin.LANLEVO.PRD.Basics.BaseResources.Constant;
 using Brisalin.LANLEVO.PRD.Service.DataModels;
 using Brisalin.LANLEVO.PRD.WCF.DataModels;
 using Xunit;
+using static ReportModuleLogic.Tests.TestData;
 using Logic = Brisalin.LANLEVO.PRD.Service.ReportModuleLogic.ReportModuleLogic;
 
 namespace ReportModuleLogic.Tests
@@ -20,11 +21,6 @@ namespace ReportModuleLogic.Tests
         public Files17To18AndPrdTests()
         {
             TestData.Load("files17-18-prd");
-        }
-
-        private static DataRow[] Rows(ServiceResultEntity result, int table = 0)
-        {
-            return result.Data.Tables[table].Rows.Cast<DataRow>().ToArray();
         }
 
         private static RPT080103_SE Kiln(string procedureIds)

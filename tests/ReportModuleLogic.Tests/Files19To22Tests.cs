@@ -6,6 +6,7 @@ using Brisalin.LANLEVO.PRD.Basics.BaseResources.Constant;
 using Brisalin.LANLEVO.PRD.WCF.DataModels;
 using Brisalin.LANLEVO.PRD.WCF.DataModels.PMModule;
 using Xunit;
+using static ReportModuleLogic.Tests.TestData;
 using Logic = Brisalin.LANLEVO.PRD.Service.ReportModuleLogic.ReportModuleLogic;
 
 namespace ReportModuleLogic.Tests
@@ -18,21 +19,6 @@ namespace ReportModuleLogic.Tests
         public Files19To22Tests()
         {
             TestData.Load("files19-22");
-        }
-
-        private static DataRow[] Rows(ServiceResultEntity result)
-        {
-            return result.Data.Tables[0].Rows.Cast<DataRow>().ToArray();
-        }
-
-        private static ClientRequestEntity Request(params object[] pairs)
-        {
-            ClientRequestEntity cre = new ClientRequestEntity { Properties = new Hashtable() };
-            for (int i = 0; i < pairs.Length; i += 2)
-            {
-                cre.Properties[pairs[i]] = pairs[i + 1];
-            }
-            return cre;
         }
 
         [Fact]

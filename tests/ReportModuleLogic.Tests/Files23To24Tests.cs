@@ -7,6 +7,7 @@ using Brisalin.LANLEVO.PRD.Service.DataModels;
 using Brisalin.LANLEVO.PRD.WCF.DataModels;
 using Npgsql;
 using Xunit;
+using static ReportModuleLogic.Tests.TestData;
 using Logic = Brisalin.LANLEVO.PRD.Service.ReportModuleLogic.ReportModuleLogic;
 
 namespace ReportModuleLogic.Tests
@@ -40,11 +41,6 @@ namespace ReportModuleLogic.Tests
                 cre.Properties[properties[i]] = properties[i + 1];
             }
             return cre;
-        }
-
-        private static DataRow Row(DataTable dt, string column, object value)
-        {
-            return dt.Rows.Cast<DataRow>().Single(r => Equals(r[column], value));
         }
 
         [Fact]

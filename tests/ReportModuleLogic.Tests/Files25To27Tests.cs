@@ -6,6 +6,7 @@ using Brisalin.LANLEVO.PRD.Basics.BaseResources.Constant;
 using Brisalin.LANLEVO.PRD.WCF.DataModels;
 using Brisalin.LANLEVO.PRD.WCF.DataModels.PMModule;
 using Xunit;
+using static ReportModuleLogic.Tests.TestData;
 using Logic = Brisalin.LANLEVO.PRD.Service.ReportModuleLogic.ReportModuleLogic;
 
 namespace ReportModuleLogic.Tests
@@ -18,21 +19,6 @@ namespace ReportModuleLogic.Tests
         public Files25To27Tests()
         {
             TestData.Load("files25-27");
-        }
-
-        private static ClientRequestEntity Request(params object[] pairs)
-        {
-            ClientRequestEntity cre = new ClientRequestEntity();
-            for (int i = 0; i < pairs.Length; i += 2)
-            {
-                cre.Properties[pairs[i]] = pairs[i + 1];
-            }
-            return cre;
-        }
-
-        private static DataRow Row(DataTable dt, string column, string value)
-        {
-            return dt.Rows.Cast<DataRow>().Single(r => Equals(r[column], value));
         }
 
         [Fact]

@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.IO;
 using System.Linq;
 using Brisalin.LANLEVO.PRD.Basics.DataAccess;
 using Brisalin.LANLEVO.PRD.Service.DataModels;
+using Brisalin.LANLEVO.PRD.WCF.DataModels;
 using Npgsql;
 using NpgsqlTypes;
 using Xunit;
@@ -21,6 +23,29 @@ namespace ReportModuleLogic.Tests
     public static class TestData
     {
         public static readonly SUserInfo User = new SUserInfo { AccountID = 1, UserID = 1, UserCode = "U01" };
+
+        /// <summary>The rows of one table of a result.</summary>
+        public static DataRow[] Rows(ServiceResultEntity result, int table = 0)
+        {
+            return result.Data.Tables[table].Rows.Cast<DataRow>().ToArray();
+        }
+
+        /// <summary>The one row of dt whose column holds value.</summary>
+        public static DataRow Row(DataTable dt, string column, object value)
+        {
+            return Assert.Single(dt.Rows.Cast<DataRow>(), r => Equals(r[column], value));
+        }
+
+        /// <summary>A request holding the given key and value pairs.</summary>
+        public static ClientRequestEntity Request(params object[] pairs)
+        {
+            ClientRequestEntity cre = new ClientRequestEntity();
+            for (int i = 0; i < pairs.Length; i += 2)
+            {
+                cre.Properties[pairs[i]] = pairs[i + 1];
+            }
+            return cre;
+        }
 
         public static void Load(string name)
         {
