@@ -175,14 +175,14 @@ namespace Oracle.DataAccess.Client
             return rows;
         }
 
-        // With BindByName each :name takes the parameter of that name, matched without case and
-        // with or without its colon; a name repeated in the text binds every occurrence, and a
-        // name listed twice binds once. Without it, the n-th placeholder takes the n-th parameter.
         // Oracle needs no type for a bind that is only tested for NULL (":x IS NULL OR ..."), but
         // PostgreSQL can't infer one there: that occurrence gets its own copy of the value, as text
         // where it would go untyped.
         private static readonly Regex NullTest = new Regex(@"\G\s+is\s+(not\s+)?null\b", RegexOptions.IgnoreCase);
 
+        // With BindByName each :name takes the parameter of that name, matched without case and
+        // with or without its colon; a name repeated in the text binds every occurrence, and a
+        // name listed twice binds once. Without it, the n-th placeholder takes the n-th parameter.
         private NpgsqlCommand BuildText()
         {
             string sql = OracleSqlRewriter.Rewrite(CommandText);
