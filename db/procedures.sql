@@ -53,11 +53,11 @@ BEGIN
       JOIN tp_mst_goodstype gt ON gt.goodstypeid = g.goodstypeid
       LEFT JOIN tp_sys_semichecktype st ON st.semichecktypeid = sc.semichecktype
      WHERE sc.accountid = in_accountID AND sc.valueflag = '1'
-       AND (in_goodsID IS NULL OR instr(',' || in_goodsID || ',', ',' || sc.goodsid || ',') > 0)
-       AND (in_testUserID IS NULL OR instr(',' || in_testUserID || ',', ',' || sc.semicheckuserid || ',') > 0)
-       AND (in_groutingUserID IS NULL OR instr(',' || in_groutingUserID || ',', ',' || sc.groutinguserid || ',') > 0)
+       AND (in_goodsID IS NULL OR sc.goodsid = ANY (string_to_array(in_goodsID, ',')::numeric[]))
+       AND (in_testUserID IS NULL OR sc.semicheckuserid = ANY (string_to_array(in_testUserID, ',')::numeric[]))
+       AND (in_groutingUserID IS NULL OR sc.groutinguserid = ANY (string_to_array(in_groutingUserID, ',')::numeric[]))
        AND (in_goodsTypeID IS NULL OR instr(gt.goodstypecode, in_goodsTypeID) = 1)
-       AND (in_semiTestTypeID IS NULL OR instr(',' || in_semiTestTypeID || ',', ',' || sc.semichecktype || ',') > 0)
+       AND (in_semiTestTypeID IS NULL OR sc.semichecktype = ANY (string_to_array(in_semiTestTypeID, ',')::numeric[]))
        AND (in_remarks IS NULL OR instr(sc.remarks, in_remarks) > 0)
        AND (in_semiTestDateStart IS NULL OR sc.semichecktime >= in_semiTestDateStart::timestamp)
        AND (in_semiTestDateEnd IS NULL OR sc.semichecktime <= in_semiTestDateEnd::timestamp)
@@ -71,15 +71,16 @@ END $$;
 -- Goods of an account that pass the goods filters (type code at the start, goods code
 -- anywhere), each with its second-level type: the type whose 6-character code starts its own.
 CREATE FUNCTION rpt_goods(in_AccountID numeric, in_GoodsTypeCode varchar, in_GoodsCode varchar)
-RETURNS TABLE (goodsid numeric, goodscode varchar, goodsname varchar, goodstypeid2 numeric, goodstypename2 varchar)
+RETURNS TABLE (goodsid numeric, goodscode varchar, goodsname varchar, goodstypeid2 numeric,
+               goodstypecode2 varchar, goodstypename2 varchar)
 LANGUAGE sql STABLE AS $$
-  SELECT g.goodsid, g.goodscode, g.goodsname, gt2.goodstypeid, gt2.goodstypename
+  SELECT g.goodsid, g.goodscode, g.goodsname, gt2.goodstypeid, gt2.goodstypecode, gt2.goodstypename
     FROM tp_mst_goods g
    INNER JOIN tp_mst_goodstype gt ON gt.goodstypeid = g.goodstypeid
     LEFT JOIN tp_mst_goodstype gt2 ON gt2.accountid = g.accountid AND gt2.goodstypecode = left(gt.goodstypecode, 6)
    WHERE g.accountid = in_AccountID
-     AND (in_GoodsTypeCode IS NULL OR strpos(gt.goodstypecode, in_GoodsTypeCode) = 1)
-     AND (in_GoodsCode IS NULL OR strpos(g.goodscode, in_GoodsCode) > 0)
+     AND (in_GoodsTypeCode IS NULL OR instr(gt.goodstypecode, in_GoodsTypeCode) = 1)
+     AND (in_GoodsCode IS NULL OR instr(g.goodscode, in_GoodsCode) > 0)
 $$;
 
 -- Mould tracking: the placements of the mould with this barcode on the account's casting
@@ -129,7 +130,7 @@ LANGUAGE sql STABLE AS $$
    INNER JOIN tp_pc_groutingline gl ON gl.groutinglineid = gld.groutinglineid
    INNER JOIN rpt_goods(in_AccountID, in_GoodsTypeCode, in_GoodsCode) g ON g.goodsid = gld.goodsid
    WHERE gl.accountid = in_AccountID
-     AND (in_GoodsIDs IS NULL OR strpos(',' || in_GoodsIDs || ',', ',' || g.goodsid::text || ',') > 0)
+     AND (in_GoodsIDs IS NULL OR g.goodsid = ANY (string_to_array(in_GoodsIDs, ',')::numeric[]))
      AND (in_GoodsID IS NULL OR g.goodsid = in_GoodsID)
      AND (in_end IS NULL OR gld.beginuseddate <= in_end)
      AND (in_begin IS NULL OR gld.enduseddate IS NULL OR gld.enduseddate >= in_begin)
@@ -191,9 +192,9 @@ BEGIN
      WHERE sp.accountid = in_AccountID AND sp.valueflag = '1' AND sp.auditstatus = 1
        AND (in_DateBegin IS NULL OR sp.createtime >= in_DateBegin)
        AND (in_DateEnd IS NULL OR sp.createtime <= in_DateEnd)
-       AND (in_scrapTypes IS NULL OR strpos(',' || in_scrapTypes || ',', ',' || sp.scraptype || ',') > 0)
-       AND (in_ProcedureIDs IS NULL OR strpos(',' || in_ProcedureIDs || ',', ',' || sp.procedureid::text || ',') > 0)
-       AND (in_GoodsIDs IS NULL OR strpos(',' || in_GoodsIDs || ',', ',' || sp.goodsid::text || ',') > 0)
+       AND (in_scrapTypes IS NULL OR sp.scraptype = ANY (string_to_array(in_scrapTypes, ',')))
+       AND (in_ProcedureIDs IS NULL OR sp.procedureid = ANY (string_to_array(in_ProcedureIDs, ',')::numeric[]))
+       AND (in_GoodsIDs IS NULL OR sp.goodsid = ANY (string_to_array(in_GoodsIDs, ',')::numeric[]))
        AND (in_GoodsID IS NULL OR sp.goodsid = in_GoodsID)
      GROUP BY GROUPING SETS ((p.displayno, p.procedureid, p.procedurename, g.goodsid, g.goodscode, g.goodsname),
                              (p.displayno, p.procedureid, p.procedurename), ())
@@ -201,11 +202,14 @@ BEGIN
 END $$;
 
 -- Scrap charged to procedures, for the technology-department reports: each valid, audited scrap
--- report of the account made in the period, once per responsible procedure f (NULL when it has
--- none), with d the share of the piece charged to f (one piece split evenly over its
--- responsible procedures) and c the part of d that falls on the procedure that reported the
--- scrap (pid) itself. The departments are those of the procedures (tp_pc_procedure.tecdepid).
-CREATE FUNCTION rpt_tecdep_scrap(in_AccountID numeric, in_datetimebegin timestamp, in_datetimeend timestamp)
+-- report of the account made in the period (a bound left null is open) at one of the source
+-- procedures of transfer template in_ptid (as in pro_rpt_gettransfers_sum_c; every procedure
+-- when null), once per responsible procedure f (NULL when it has none), with d the share of the
+-- piece charged to f (one piece split evenly over its responsible procedures) and c the part of
+-- d that falls on the procedure that reported the scrap (pid) itself. The departments are those
+-- of the procedures (tp_pc_procedure.tecdepid).
+CREATE FUNCTION rpt_tecdep_scrap(in_AccountID numeric, in_ptid numeric, in_datetimebegin timestamp,
+  in_datetimeend timestamp)
 RETURNS TABLE (scrapproductid numeric, barcode varchar, goodsid numeric, createtime timestamp,
                pid numeric, f numeric, d numeric, c numeric)
 LANGUAGE sql STABLE AS $$
@@ -215,14 +219,17 @@ LANGUAGE sql STABLE AS $$
     FROM tp_pm_scrapproduct sp
     LEFT JOIN tp_pm_responprocedure rp ON rp.scrapproductid = sp.scrapproductid
    WHERE sp.accountid = in_AccountID AND sp.valueflag = '1' AND sp.auditstatus = 1
-     AND sp.createtime BETWEEN in_datetimebegin AND in_datetimeend
+     AND (in_datetimebegin IS NULL OR sp.createtime >= in_datetimebegin)
+     AND (in_datetimeend IS NULL OR sp.createtime <= in_datetimeend)
+     AND (in_ptid IS NULL OR sp.procedureid IN (
+           SELECT s.procedureid FROM tp_mst_rpt_transfer t
+             JOIN tp_mst_rptsprocedure s ON s.rptprocedureid = t.ptid
+            WHERE t.ptid = in_ptid AND t.accountid = in_AccountID AND t.valueflag = '1'))
 $$;
 
 -- Technology-department scrap summary: the scrap charged (d) per department of the
 -- responsible procedure and goods, with a 小计 row per department and a 总计 row; on goods rows
--- also the pieces of the goods cast in the period (gc) and d per piece cast (gcc). in_ptid, the
--- transfer template chosen on the screen, has no link to departments in this schema and is not
--- used.
+-- also the pieces of the goods cast in the period (gc) and d per piece cast (gcc).
 CREATE PROCEDURE PRO_RPT_TECDEP_SCRAP_SUM(in_AccountID numeric, in_ptid numeric,
   in_datetimebegin timestamp, in_datetimeend timestamp, in_GoodsTypeCode varchar,
   in_GoodsCode varchar, OUT out_Data refcursor)
@@ -235,7 +242,7 @@ BEGIN
            CASE WHEN t.gid = 0 AND gg.gc > 0 THEN round(t.d / gg.gc, 4) END gcc
       FROM (SELECT grouping(td.id, g.goodsid) gid, td.id tecdepid, td.name tecdepname, td.displayno,
                    g.goodsid, g.goodscode, g.goodsname, sum(s.d) d
-              FROM rpt_tecdep_scrap(in_AccountID, in_datetimebegin, in_datetimeend) s
+              FROM rpt_tecdep_scrap(in_AccountID, in_ptid, in_datetimebegin, in_datetimeend) s
              INNER JOIN rpt_goods(in_AccountID, in_GoodsTypeCode, in_GoodsCode) g ON g.goodsid = s.goodsid
               LEFT JOIN tp_pc_procedure p ON p.procedureid = s.f
               LEFT JOIN tp_mst_tecdep td ON td.id = p.tecdepid
@@ -244,14 +251,15 @@ BEGIN
       LEFT JOIN (SELECT gdd.goodsid, count(*) gc
                    FROM tp_pm_groutingdailydetail gdd
                   WHERE gdd.accountid = in_AccountID AND gdd.valueflag = 1 AND gdd.groutingflag = 1
-                    AND gdd.groutingdate BETWEEN in_datetimebegin AND in_datetimeend
+                    AND (in_datetimebegin IS NULL OR gdd.groutingdate >= in_datetimebegin)
+                    AND (in_datetimeend IS NULL OR gdd.groutingdate <= in_datetimeend)
                   GROUP BY gdd.goodsid) gg ON gg.goodsid = t.goodsid AND t.gid = 0
      ORDER BY t.gid = 3, t.displayno, t.gid, t.goodscode;
 END $$;
 
 -- Detail of the technology-department scrap summary: the scrap reports behind it, one row per
 -- responsible procedure with its department and the share d, for the goods in_GoodsID (all
--- goods when NULL). in_ptid is not used, as in the summary.
+-- goods when NULL).
 CREATE PROCEDURE PRO_RPT_TECDEP_SCRAP_SUMDETAIL(in_AccountID numeric, in_ptid numeric,
   in_datetimebegin timestamp, in_datetimeend timestamp, in_GoodsTypeCode varchar,
   in_GoodsCode varchar, in_GoodsID varchar, OUT out_Data refcursor)
@@ -260,7 +268,7 @@ BEGIN
   OPEN out_Data FOR
     SELECT s.barcode, g.goodscode, g.goodsname, s.createtime, sp.procedurename,
            rp.procedurename responprocedurename, td.name tecdepname, s.d
-      FROM rpt_tecdep_scrap(in_AccountID, in_datetimebegin, in_datetimeend) s
+      FROM rpt_tecdep_scrap(in_AccountID, in_ptid, in_datetimebegin, in_datetimeend) s
      INNER JOIN rpt_goods(in_AccountID, in_GoodsTypeCode, in_GoodsCode) g ON g.goodsid = s.goodsid
      INNER JOIN tp_pc_procedure sp ON sp.procedureid = s.pid
       LEFT JOIN tp_pc_procedure rp ON rp.procedureid = s.f
@@ -276,7 +284,6 @@ END $$;
 -- departments (technologyflag '1') of those procedures, which become that query's columns.
 -- The tables stand in for Oracle's global temporary tables: rows private to the transaction,
 -- as temporary tables of the same names, dropped at commit, that come first in the search path.
--- in_ptid is not used, as in the summary.
 CREATE PROCEDURE PRO_RPT_TECDEP_SCRAP_SUM_semi(in_AccountID numeric, in_ptid numeric,
   in_datetimebegin timestamp, in_datetimeend timestamp, in_GoodsTypeCode varchar,
   in_GoodsCode varchar, OUT out_Data refcursor)
@@ -296,7 +303,7 @@ BEGIN
      WHERE p.accountid = in_AccountID AND p.tecdepid IS NOT NULL;
   INSERT INTO tmp_rpt_tecdep_g (goodsid, pid, f, d, c)
     SELECT s.goodsid, s.pid, s.f, s.d, s.c
-      FROM rpt_tecdep_scrap(in_AccountID, in_datetimebegin, in_datetimeend) s
+      FROM rpt_tecdep_scrap(in_AccountID, in_ptid, in_datetimebegin, in_datetimeend) s
      WHERE s.goodsid IN (SELECT t.goodsid FROM tmp_rpt_tecdep_t t);
   OPEN out_Data FOR
     SELECT td.id, td.name FROM tp_mst_tecdep td
@@ -309,11 +316,11 @@ END $$;
 -- ============================================================================================
 
 -- The pieces out of the kiln for the overall quality reports: each valid out-kiln record of
--- procedure in_OutKilnProcedureID with createtime in [in_DateBegin, in_DateEnd) (a null bound
--- is open), of kiln in_KilnID (every kiln when null), with its goods type of the second level
--- (the first 6 characters of the type code) and its grade: the goods level type of the latest
--- grading record (modeltype -1) of the same barcode and kiln-car batch. Level types 5 (broken),
--- 6 (refire) and 7 (substandard) are defects; no grading record or another level is good.
+-- procedure in_OutKilnProcedureID made in the period (bounds inclusive, a null bound is open),
+-- of kiln in_KilnID (every kiln when null), with its second-level goods type (rpt_goods) and its
+-- grade: the goods level type of the latest grading record (modeltype -1) of the same barcode
+-- and kiln-car batch. Level types 5 (broken), 6 (refire) and 7 (substandard) are defects; no
+-- grading record or another level is good.
 CREATE FUNCTION rpt_oqa_pieces(in_AccountID numeric, in_DateBegin timestamp, in_DateEnd timestamp,
   in_OutKilnProcedureID numeric, in_KilnID numeric)
 RETURNS TABLE (productiondataid numeric, kilnid numeric, kilncode varchar, kilnname varchar,
@@ -322,14 +329,12 @@ RETURNS TABLE (productiondataid numeric, kilnid numeric, kilncode varchar, kilnn
   goodsleveltypeid numeric, good boolean)
 LANGUAGE sql STABLE AS $$
   SELECT pd.productiondataid, pd.kilnid, k.kilncode, k.kilnname, pd.kilncarbatchno,
-         gt2.goodstypecode, gt2.goodstypename, pd.productionlineid, pl.productionlinename,
+         gs.goodstypecode2, gs.goodstypename2, pd.productionlineid, pl.productionlinename,
          pd.groutinglinecode, pd.groutingusercode, g.productiondataid, g.goodsleveltypeid,
          g.goodsleveltypeid IS NULL OR g.goodsleveltypeid NOT IN (5, 6, 7)
     FROM tp_pm_productiondata pd
     JOIN tp_mst_kiln k ON k.kilnid = pd.kilnid
-    JOIN tp_mst_goods gs ON gs.goodsid = pd.goodsid
-    JOIN tp_mst_goodstype gt ON gt.goodstypeid = gs.goodstypeid
-    JOIN tp_mst_goodstype gt2 ON gt2.goodstypecode = substr(gt.goodstypecode, 1, 6) AND gt2.accountid = gt.accountid
+    JOIN rpt_goods(in_AccountID, NULL, NULL) gs ON gs.goodsid = pd.goodsid
     LEFT JOIN tp_pc_productionline pl ON pl.productionlineid = pd.productionlineid
     LEFT JOIN LATERAL (SELECT c.productiondataid, c.goodsleveltypeid
                          FROM tp_pm_productiondata c
@@ -341,7 +346,7 @@ LANGUAGE sql STABLE AS $$
      AND pd.accountid = in_AccountID
      AND pd.procedureid = in_OutKilnProcedureID
      AND (in_DateBegin IS NULL OR pd.createtime >= in_DateBegin)
-     AND (in_DateEnd IS NULL OR pd.createtime < in_DateEnd)
+     AND (in_DateEnd IS NULL OR pd.createtime <= in_DateEnd)
      AND (in_KilnID IS NULL OR pd.kilnid = in_KilnID)
 $$;
 
@@ -529,14 +534,11 @@ BEGIN
         FROM tp_mst_rpt_transfer t
         JOIN tp_mst_rptsprocedure s ON s.rptprocedureid = t.ptid
         JOIN tp_pm_productiondata pd ON pd.procedureid = s.procedureid
-        JOIN tp_mst_goods g ON g.goodsid = pd.goodsid
-        JOIN tp_mst_goodstype gt ON gt.goodstypeid = g.goodstypeid
+        JOIN rpt_goods(in_accountid, in_goodstypecode, in_goodscode) g ON g.goodsid = pd.goodsid
        WHERE t.ptid = in_ptid AND t.accountid = in_accountid AND t.valueflag = '1'
          AND pd.accountid = in_accountid AND pd.valueflag = 1
          AND (in_datetimebegin IS NULL OR pd.groutingdate >= in_datetimebegin)
          AND (in_datetimeend IS NULL OR pd.groutingdate <= in_datetimeend)
-         AND (in_goodstypecode IS NULL OR instr(gt.goodstypecode, in_goodstypecode) = 1)
-         AND (in_goodscode IS NULL OR instr(g.goodscode, in_goodscode) > 0)
        GROUP BY pd.barcode, pd.goodsid
     ), goods AS (
       SELECT goodsid, count(*) outcount FROM src GROUP BY goodsid
@@ -956,21 +958,21 @@ BEGIN
                       AND (up.purviewid = -1 OR up.purviewid = pd.productionlineid))
        AND EXISTS (SELECT 1 FROM tp_mst_userpurview up WHERE up.purviewtype = 9 AND up.userid = v_user
                       AND (up.purviewid = -1 OR up.purviewid = pd.procedureid))
-       AND (in_procedureList IS NULL OR strpos(',' || in_procedureList || ',', ',' || pd.procedureid || ',') > 0)
+       AND (in_procedureList IS NULL OR pd.procedureid = ANY (string_to_array(in_procedureList, ',')::numeric[]))
        AND (in_LineID IS NULL OR pd.productionlineid = in_LineID)
-       AND (in_barCode IS NULL OR strpos(pd.barcode, in_barCode) > 0)
-       AND (in_goodsCode IS NULL OR strpos(pd.goodscode, in_goodsCode) > 0)
-       AND (in_goodsName IS NULL OR strpos(pd.goodsname, in_goodsName) > 0)
-       AND (in_userCode IS NULL OR strpos(pd.usercode, in_userCode) > 0)
+       AND (in_barCode IS NULL OR instr(pd.barcode, in_barCode) > 0)
+       AND (in_goodsCode IS NULL OR instr(pd.goodscode, in_goodsCode) > 0)
+       AND (in_goodsName IS NULL OR instr(pd.goodsname, in_goodsName) > 0)
+       AND (in_userCode IS NULL OR instr(pd.usercode, in_userCode) > 0)
        AND (in_organizationID IS NULL OR pd.organizationid = in_organizationID)
-       AND (in_remarks IS NULL OR strpos(pd.remarks, in_remarks) > 0)
+       AND (in_remarks IS NULL OR instr(pd.remarks, in_remarks) > 0)
        AND (in_isReworked IS NULL OR pd.isreworkflag = in_isReworked)
        AND (in_begindate IS NULL OR pd.createtime >= in_begindate)
        AND (in_enddate IS NULL OR pd.createtime <= in_enddate)
-       AND (in_kilnCode IS NULL OR strpos(pd.kilncode, in_kilnCode) > 0)
-       AND (in_kilnCarCode IS NULL OR strpos(pd.kilncarcode, in_kilnCarCode) > 0)
+       AND (in_kilnCode IS NULL OR instr(pd.kilncode, in_kilnCode) > 0)
+       AND (in_kilnCarCode IS NULL OR instr(pd.kilncarcode, in_kilnCarCode) > 0)
        AND (in_kilnCarPosition IS NULL OR pd.kilncarposition = in_kilnCarPosition)
-       AND (in_goodsTypeCode IS NULL OR strpos(gt.goodstypecode, in_goodsTypeCode) = 1)
+       AND (in_goodsTypeCode IS NULL OR instr(gt.goodstypecode, in_goodsTypeCode) = 1)
      ORDER BY pd.createtime, pd.productiondataid;
 END $$;
 

@@ -201,7 +201,6 @@ create table tp_mst_tecdep (
 );
 
 create table tp_mst_thermometer (
-    thermometercode varchar,
     thermometerid numeric,
     thermometername varchar
 );
@@ -326,7 +325,6 @@ create table tp_pm_barcoderecord (
 create table tp_pm_celsiusrecord (
     accountid numeric,
     celsius numeric,
-    celsiusrecordid numeric,
     createtime timestamp(0),
     recorddate timestamp(0),
     remarks varchar,

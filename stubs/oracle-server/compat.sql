@@ -20,10 +20,7 @@ CREATE FUNCTION public.nvl(text, text) RETURNS text LANGUAGE sql IMMUTABLE AS $$
 CREATE FUNCTION public.instr(numeric, numeric) RETURNS integer LANGUAGE sql IMMUTABLE
   AS $$ SELECT instr($1::text, $2::text) $$;
 
--- decode: Oracle compares the key with each search value after converting them to one type
--- (NULL matches NULL), and takes any number of pairs. orafce's needs identical types and at most
--- 3 pairs, so it is replaced by one of 1 to 6 pairs, with or without a default, for text,
--- numeric and timestamp results.
+-- decode: Oracle converts key and search values to one type, NULL matches NULL (1-4 pairs and a default, as used).
 DO $$
 DECLARE
   f regprocedure;
@@ -37,15 +34,13 @@ BEGIN
     EXECUTE format('DROP FUNCTION %s', f);
   END LOOP;
   FOREACH r IN ARRAY ARRAY['text', 'numeric', 'timestamp'] LOOP
-    FOR n IN 1..6 LOOP
+    FOR n IN 1..4 LOOP
       args := 'anycompatible';
       body := 'CASE';
       FOR i IN 1..n LOOP
         args := args || format(', anycompatible, %s', r);
         body := body || format(' WHEN $1 IS NOT DISTINCT FROM $%s THEN $%s', 2 * i, 2 * i + 1);
       END LOOP;
-      EXECUTE format('CREATE FUNCTION public.decode(%s) RETURNS %s LANGUAGE sql IMMUTABLE AS %L',
-                     args, r, 'SELECT ' || body || ' END');
       EXECUTE format('CREATE FUNCTION public.decode(%s, %s) RETURNS %s LANGUAGE sql IMMUTABLE AS %L',
                      args, r, r, 'SELECT ' || body || format(' ELSE $%s END', 2 * n + 2));
     END LOOP;
@@ -73,7 +68,6 @@ CREATE OPERATOR public./ (LEFTARG = bigint, RIGHTARG = bigint, FUNCTION = public
 CREATE OPERATOR public./ (LEFTARG = integer, RIGHTARG = bigint, FUNCTION = public.oracle_divide);
 CREATE OPERATOR public./ (LEFTARG = bigint, RIGHTARG = integer, FUNCTION = public.oracle_divide);
 
--- decode whose first result is a string and whose default is a number: Oracle gives the
--- result the first result's type, so the number comes back as a string.
+-- decode with a string result and a number default: Oracle returns the number as a string.
 CREATE FUNCTION public.decode(anycompatible, anycompatible, text, numeric) RETURNS text
   LANGUAGE sql IMMUTABLE AS $$ SELECT CASE WHEN $1 IS NOT DISTINCT FROM $2 THEN $3 ELSE $4::text END $$;

@@ -135,6 +135,8 @@ namespace ReportModuleLogic.Tests
             Assert.Equal(4m, Row(dt, "tecdepname", "总计")["d"]);
             DataRow row = Row(dt, "tecdepname", "成型部");
             Assert.Equal(new object[] { "G100", 1.5m, 4m, 0.375m }, new[] { "goodscode", "d", "gc", "gcc" }.Select(c => row[c]));
+            // Template 2 takes only the scrap reported at 修坯: S1 and S3.
+            Assert.Equal(2m, Row(Logic.GetRPT030115Data(March("PTID", 2), TestData.User).Data.Tables[0], "tecdepname", "总计")["d"]);
 
             dt = Logic.GetRPT030115DData(March("PTID", 1, "GoodsID", "1"), TestData.User).Data.Tables[0];
             Assert.Equal(new[] { "B101", "B102", "B102", "B104" }, dt.Rows.Cast<DataRow>().Select(r => (string)r["barcode"]));
