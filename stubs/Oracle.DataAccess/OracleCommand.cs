@@ -14,7 +14,7 @@ using NpgsqlTypes;
 
 namespace Oracle.DataAccess.Client
 {
-    public class OracleCommand : IDisposable
+    public class OracleCommand
     {
         public OracleCommand(string commandText, OracleConnection connection)
         {
@@ -28,6 +28,7 @@ namespace Oracle.DataAccess.Client
 
         public CommandType CommandType { get; set; } = CommandType.Text;
 
+        // The data-access layer always sets it: parameters bind by name only (see BuildText).
         public bool BindByName { get; set; }
 
         public int CommandTimeout { get; set; } = 30;
@@ -36,11 +37,6 @@ namespace Oracle.DataAccess.Client
 
         public int ExecuteNonQuery()
         {
-            if (CommandType == CommandType.StoredProcedure)
-            {
-                Fill(new DataSet());
-                return -1;
-            }
             using (NpgsqlCommand cmd = BuildText())
             {
                 return cmd.ExecuteNonQuery();
@@ -61,17 +57,11 @@ namespace Oracle.DataAccess.Client
             {
                 return FillProcedure(ds);
             }
-            int rows = 0;
             using (NpgsqlCommand cmd = BuildText())
             using (NpgsqlDataReader reader = cmd.ExecuteReader())
             {
-                do
-                {
-                    rows += ReadTable(reader, ds);
-                }
-                while (reader.NextResult());
+                return ReadTable(reader, ds);
             }
-            return rows;
         }
 
         // A procedure is called by CALL with every argument named, so the array's order need not be
@@ -180,9 +170,9 @@ namespace Oracle.DataAccess.Client
         // where it would go untyped.
         private static readonly Regex NullTest = new Regex(@"\G\s+is\s+(not\s+)?null\b", RegexOptions.IgnoreCase);
 
-        // With BindByName each :name takes the parameter of that name, matched without case and
-        // with or without its colon; a name repeated in the text binds every occurrence, and a
-        // name listed twice binds once. Without it, the n-th placeholder takes the n-th parameter.
+        // As with BindByName, each :name takes the parameter of that name, matched without case
+        // and with or without its colon; a name repeated in the text binds every occurrence, and
+        // a name listed twice binds once.
         private NpgsqlCommand BuildText()
         {
             string sql = OracleSqlRewriter.Rewrite(CommandText);
@@ -208,12 +198,10 @@ namespace Oracle.DataAccess.Client
                     }
                     string name = Normalize(sql.Substring(i + 1, j - i - 1));
                     bool nullTest = NullTest.Match(sql, j).Success;
-                    int index = BindByName && !nullTest ? bound.IndexOf(name) : -1;
+                    int index = nullTest ? -1 : bound.IndexOf(name);
                     if (index < 0)
                     {
-                        IDataParameter p = BindByName
-                            ? Parameters.FirstOrDefault(x => Normalize(x.ParameterName) == name)
-                            : bound.Count < Parameters.Count ? Parameters[bound.Count] : null;
+                        IDataParameter p = Parameters.FirstOrDefault(x => Normalize(x.ParameterName) == name);
                         if (p == null)
                         {
                             throw new InvalidOperationException("ORA-01008: not all variables bound (" + name + ")");
@@ -293,10 +281,6 @@ namespace Oracle.DataAccess.Client
                 return new NpgsqlParameter { Value = Convert.ToString(v, CultureInfo.InvariantCulture), NpgsqlDbType = NpgsqlDbType.Unknown };
             }
             return new NpgsqlParameter { Value = v };
-        }
-
-        public void Dispose()
-        {
         }
     }
 

@@ -1,12 +1,11 @@
 // Stand-in for ODP.NET's Oracle.DataAccess.Client.OracleConnection and OracleTransaction: a
 // connection to the PostgreSQL stand-in server through Npgsql.
-using System;
 using System.Data;
 using Npgsql;
 
 namespace Oracle.DataAccess.Client
 {
-    public class OracleConnection : IDisposable
+    public class OracleConnection
     {
         internal readonly NpgsqlConnection Connection;
 
@@ -38,15 +37,9 @@ namespace Oracle.DataAccess.Client
             Transaction = new OracleTransaction(this, Connection.BeginTransaction());
             return Transaction;
         }
-
-        public void Dispose()
-        {
-            Close();
-            Connection.Dispose();
-        }
     }
 
-    public class OracleTransaction : IDisposable
+    public class OracleTransaction
     {
         private readonly OracleConnection connection;
 
@@ -68,11 +61,6 @@ namespace Oracle.DataAccess.Client
         {
             Transaction.Rollback();
             connection.Transaction = null;
-        }
-
-        public void Dispose()
-        {
-            Transaction.Dispose();
         }
     }
 }

@@ -9,7 +9,7 @@ namespace Oracle.DataAccess.Client
         // PostgreSQL 15 doesn't, so one is added (subquery_1, subquery_2, ...).
         private static string RewriteSubqueryAlias(string sql)
         {
-            Regex start = new Regex(@"\b(?:from|join)\s*\(\s*(?:select|with)\b", RegexOptions.IgnoreCase);
+            Regex start = new Regex(@"\bfrom\s*\(\s*select\b", RegexOptions.IgnoreCase);
             Regex alias = new Regex(@"\G\s*(?!(?:where|group|order|union|intersect|minus|except|having|connect|start|left|right|inner|full|cross|join|natural|on|fetch|for)\b)(?:as\s+)?[\p{L}_""]", RegexOptions.IgnoreCase);
             int n = 0;
             Match m = start.Match(sql);

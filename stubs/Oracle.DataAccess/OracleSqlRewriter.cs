@@ -36,14 +36,9 @@ namespace Oracle.DataAccess.Client
                 int close = Close(sql, m.Index + m.Length - 1);
                 List<string> args = SplitArgs(sql.Substring(m.Index + m.Length, close - m.Index - m.Length));
                 Match w = within.Match(sql, close + 1);
-                if (!w.Success)
-                {
-                    m = start.Match(sql, close);
-                    continue;
-                }
                 int wclose = Close(sql, sql.IndexOf('(', close + 1));
                 string key = sql.Substring(w.Index + w.Length, wclose - w.Index - w.Length);
-                string sep = args.Count > 1 ? args[1] : "''";
+                string sep = args[1];
                 string replacement;
                 int end = wclose + 1;
                 Match o = over.Match(sql, end);

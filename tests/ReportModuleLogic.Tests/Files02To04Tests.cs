@@ -22,11 +22,6 @@ namespace ReportModuleLogic.Tests
             TestData.Load("files02-04");
         }
 
-        private static DataRow Row(DataRow[] rows, string column, string value)
-        {
-            return Assert.Single(rows, r => r[column] as string == value);
-        }
-
         [Fact]
         public void J4_CastingLog_OneRowPerMouldInTheDateRange()
         {

@@ -24,8 +24,7 @@ namespace ReportModuleLogic.Tests
             TestData.Load("files05-08");
         }
 
-        // The one row whose column holds the value.
-
+        // The column's values, as strings.
         private static string[] Column(DataTable dt, string column)
         {
             return dt.Rows.Cast<DataRow>().Select(r => r[column] as string).ToArray();

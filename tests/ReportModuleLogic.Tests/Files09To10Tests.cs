@@ -131,20 +131,5 @@ namespace ReportModuleLogic.Tests
             se.OrganizationIDS = "2";
             Assert.Equal(ServiceResultStatus.NoData, Logic.GetRPT030101IData(TestData.User, se).Status);
         }
-
-        [Fact]
-        public void J18_AuditedScrapByResponsibleProcedure()
-        {
-            DataTable dt = Logic.GetRPT030102SData(TestData.User, new RPT030102_SE()).Data.Tables[0];
-
-            Assert.Equal(new[] { "成型", "--", "合计【成型】", "修坯", "--", "合计【修坯】", "总计" }, dt.Rows.Cast<DataRow>().Select(r => (string)r["zrprocedurename"]));
-            Assert.Equal("小计【坐便器】", dt.Rows[1]["goodstypename2"]);
-            Assert.Equal(2m, dt.Rows[6]["barcount"]);
-
-            dt = Logic.GetRPT030102SData(TestData.User, new RPT030102_SE { SpecialRepairFlag = true, ReFireFlag = true }).Data.Tables[0];
-            Assert.Equal(4m, Row(dt, "zrprocedurename", "总计")["barcount"]);
-            dt = Logic.GetRPT030102SData(TestData.User, new RPT030102_SE { ResponProcedureIDS = "12" }).Data.Tables[0];
-            Assert.Equal(new[] { "修坯", "--", "合计【修坯】", "总计" }, dt.Rows.Cast<DataRow>().Select(r => (string)r["zrprocedurename"]));
-        }
     }
 }

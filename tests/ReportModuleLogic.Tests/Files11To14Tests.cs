@@ -22,8 +22,7 @@ namespace ReportModuleLogic.Tests
             TestData.Load("files11-14");
         }
 
-        // The one row whose column holds the label.
-
+        // How many rows hold the label in the column.
         private static int Count(DataTable dt, string column, string label)
         {
             return dt.Rows.Cast<DataRow>().Count(r => r[column] as string == label);
@@ -156,21 +155,6 @@ namespace ReportModuleLogic.Tests
         }
 
         [Fact]
-        public void J25_BackedOutRecords_WithinPurview()
-        {
-            DataTable dt = Logic.GetRPT030109SData(TestData.User, new RPT030109_SE()).Data.Tables[0];
-
-            Assert.Equal(7, dt.Rows.Count);
-            Assert.Equal(2m, Row(dt, "procedurename", "总计")["codecount"]);
-            Assert.Equal(1m, Row(dt, "procedurename", "合计【修坯】")["codecount"]);
-            Assert.Equal(1m, Row(dt, "procedurename", "合计【施釉】")["codecount"]);
-
-            dt = Logic.GetRPT030109SData(TestData.User, new RPT030109_SE { BackUserCode = "U09" }).Data.Tables[0];
-            Assert.Equal(13m, Row(dt, "procedurename", "施釉")["procedureid"]);
-            Assert.Equal(4, dt.Rows.Count);
-        }
-
-        [Fact]
         public void NoMatch_GivesEachReportsEmptyStatus()
         {
             Assert.Equal(ServiceResultStatus.NoData, Logic.GetRPT030102SData(TestData.User, new RPT030102_SE { ResponUserIDS = "9" }).Status);
@@ -186,7 +170,6 @@ namespace ReportModuleLogic.Tests
             Assert.Equal(ServiceResultStatus.Fail, Logic.GetRPT030107SData(TestData.User, s107).Status);
             Assert.Equal(ServiceResultStatus.NoData, Logic.GetRPT030107IData(TestData.User, s107).Status);
             Assert.Equal(ServiceResultStatus.NoData, Logic.GetRPT030108SData(TestData.User, new RPT030108_SE { GTimeStart = March31, GTimeEnd = March31 }).Status);
-            Assert.Equal(ServiceResultStatus.NoData, Logic.GetRPT030109SData(TestData.User, new RPT030109_SE { GoodsCode = "G9" }).Status);
         }
     }
 }

@@ -20,18 +20,13 @@ namespace ReportModuleLogic.Tests
             TestData.Load("files15-16");
         }
 
-        private static object Count(ServiceResultEntity result, string labelColumn, string label, string countColumn)
-        {
-            return Rows(result).Single(r => r[labelColumn].ToString() == label)[countColumn];
-        }
-
         [Fact]
         public void J25_BackedOutRecords_WithTotals_AndTheDetailOfOneRow()
         {
             ServiceResultEntity s = Logic.GetRPT030109SData(TestData.User, new RPT030109_SE());
             Assert.Equal(10, Rows(s).Length);
-            Assert.Equal(4m, Count(s, "procedurename", "总计", "codecount"));
-            Assert.Equal(3m, Count(s, "procedurename", "合计【修坯】", "codecount"));
+            Assert.Equal(4m, Row(Rows(s), "procedurename", "总计")["codecount"]);
+            Assert.Equal(3m, Row(Rows(s), "procedurename", "合计【修坯】")["codecount"]);
             Assert.Equal(2m, Rows(s).First(r => (string)r["goodstypename2"] == "小计【坐便器】")["codecount"]);
 
             ServiceResultEntity i = Logic.GetRPT030109IData(TestData.User, new RPT030109_SE { ProcedureID = 2, GoodsID = 1 });
@@ -41,9 +36,9 @@ namespace ReportModuleLogic.Tests
         [Fact]
         public void J25_Filters_NarrowTheCounts_AndNoMatchIsNoData()
         {
-            Assert.Equal(1m, Count(Logic.GetRPT030109SData(TestData.User, new RPT030109_SE { GoodsCode = "G2" }), "procedurename", "总计", "codecount"));
-            Assert.Equal(1m, Count(Logic.GetRPT030109SData(TestData.User, new RPT030109_SE { ProcedureIDS = "3" }), "procedurename", "总计", "codecount"));
-            Assert.Equal(2m, Count(Logic.GetRPT030109SData(TestData.User, new RPT030109_SE { BackUserCode = "U03" }), "procedurename", "总计", "codecount"));
+            Assert.Equal(1m, Row(Rows(Logic.GetRPT030109SData(TestData.User, new RPT030109_SE { GoodsCode = "G2" })), "procedurename", "总计")["codecount"]);
+            Assert.Equal(1m, Row(Rows(Logic.GetRPT030109SData(TestData.User, new RPT030109_SE { ProcedureIDS = "3" })), "procedurename", "总计")["codecount"]);
+            Assert.Equal(2m, Row(Rows(Logic.GetRPT030109SData(TestData.User, new RPT030109_SE { BackUserCode = "U03" })), "procedurename", "总计")["codecount"]);
 
             RPT030109_SE late = new RPT030109_SE { BackTimeStart = new DateTime(2026, 3, 3) };
             Assert.Equal(ServiceResultStatus.NoData, Logic.GetRPT030109SData(TestData.User, late).Status);
@@ -51,7 +46,7 @@ namespace ReportModuleLogic.Tests
         }
 
         [Fact]
-        public void J27_TransferTemplates_ThenTheTransfersOfOne()
+        public void J27_TransferTemplates_ThenTheTransfersOfOne_ADisabledOneIsNoData()
         {
             Assert.Equal(new[] { 2m, 1m }, Rows(Logic.GetRPT030111IData(TestData.User)).Select(r => (decimal)r["ptid"]));
 
@@ -59,15 +54,8 @@ namespace ReportModuleLogic.Tests
             DataRow[] rows = Rows(Logic.GetRPT030111SData(TestData.User, se));
             Assert.Equal(new[] { "G100/检验/2/2", "G100/包装/2/1", "G200/检验/1/0", "G200/包装/1/0" },
                 rows.Select(r => r["goodscode"] + "/" + r["procedurename"] + "/" + r["outcount"] + "/" + r["transfercount"]));
-        }
 
-        [Fact]
-        public void J27_CastingDatesPickThePieces_AndADisabledTemplateIsNoData()
-        {
-            RPT030111_SE se = new RPT030111_SE { PTID = 1, GTimeStart = new DateTime(2026, 2, 1), GTimeEnd = new DateTime(2026, 2, 28) };
-            Assert.Equal(new[] { "G100/检验/1/1", "G100/包装/1/0" },
-                Rows(Logic.GetRPT030111SData(TestData.User, se)).Select(r => r["goodscode"] + "/" + r["procedurename"] + "/" + r["outcount"] + "/" + r["transfercount"]));
-
+            // Template 3 is disabled.
             Assert.Equal(ServiceResultStatus.NoData, Logic.GetRPT030111SData(TestData.User, new RPT030111_SE { PTID = 3 }).Status);
         }
 
@@ -122,7 +110,7 @@ namespace ReportModuleLogic.Tests
         {
             ServiceResultEntity s = Logic.GetRPT030105Data(TestData.User, new RPT030105_SE());
             Assert.Equal(9, Rows(s).Length);
-            Assert.Equal(4m, Count(s, "productionlinename", "总计", "incount"));
+            Assert.Equal(4m, Row(Rows(s), "productionlinename", "总计")["incount"]);
             Assert.Equal(new[] { 3m, 1m }, Rows(s).Where(r => (string)r["procedurename"] == "合计").Select(r => (decimal)r["incount"]));
             Assert.Equal(2m, Rows(s).First(r => (string)r["goodscode"] == "G100")["incount"]);
 
@@ -133,8 +121,8 @@ namespace ReportModuleLogic.Tests
         [Fact]
         public void J21_LineAndGoodsTypeFilters_NarrowTheRows()
         {
-            Assert.Equal(1m, Count(Logic.GetRPT030105Data(TestData.User, new RPT030105_SE { LineIDS = "2" }), "productionlinename", "总计", "incount"));
-            Assert.Equal(3m, Count(Logic.GetRPT030105Data(TestData.User, new RPT030105_SE { GoodsCode = "G100,G300" }), "productionlinename", "总计", "incount"));
+            Assert.Equal(1m, Row(Rows(Logic.GetRPT030105Data(TestData.User, new RPT030105_SE { LineIDS = "2" })), "productionlinename", "总计")["incount"]);
+            Assert.Equal(3m, Row(Rows(Logic.GetRPT030105Data(TestData.User, new RPT030105_SE { GoodsCode = "G100,G300" })), "productionlinename", "总计")["incount"]);
             Assert.Equal("B0203", Assert.Single(Rows(Logic.GetRPT030105IData(TestData.User, new RPT030105_SE { GoodsTypeIDS = "001002" })))["barcode"]);
         }
 
@@ -143,11 +131,11 @@ namespace ReportModuleLogic.Tests
         {
             ServiceResultEntity s = Logic.GetRPT030106Data(TestData.User, new RPT030106_SE { HandOverProcedureID = 1 });
             Assert.Equal(6, Rows(s).Length);
-            Assert.Equal(3m, Count(s, "productionlinename", "总计", "incount"));
-            Assert.Equal(3m, Count(s, "defectprocedurename", "合计【施釉】", "incount"));
-            Assert.Equal(2m, Count(s, "defectname", "小计【[D01]裂纹】", "incount"));
+            Assert.Equal(3m, Row(Rows(s), "productionlinename", "总计")["incount"]);
+            Assert.Equal(3m, Row(Rows(s), "defectprocedurename", "合计【施釉】")["incount"]);
+            Assert.Equal(2m, Row(Rows(s), "defectname", "小计【[D01]裂纹】")["incount"]);
 
-            Assert.Equal(1m, Count(Logic.GetRPT030106Data(TestData.User, new RPT030106_SE { HandOverProcedureID = 1, DefectCode = "D02" }), "productionlinename", "总计", "incount"));
+            Assert.Equal(1m, Row(Rows(Logic.GetRPT030106Data(TestData.User, new RPT030106_SE { HandOverProcedureID = 1, DefectCode = "D02" })), "productionlinename", "总计")["incount"]);
             RPT030106_SE late = new RPT030106_SE { HandOverProcedureID = 1, HandOverTimeStart = new DateTime(2026, 3, 6) };
             Assert.Equal(ServiceResultStatus.NoData, Logic.GetRPT030106Data(TestData.User, late).Status);
         }

@@ -33,13 +33,9 @@ namespace ReportModuleLogic.Tests
         // A request for March 2026 with the given further properties.
         private static ClientRequestEntity March(params object[] properties)
         {
-            ClientRequestEntity cre = new ClientRequestEntity();
+            ClientRequestEntity cre = Request(properties);
             cre.Properties["DateBegin"] = new DateTime(2026, 3, 1);
             cre.Properties["DateEnd"] = new DateTime(2026, 3, 31, 23, 59, 59);
-            for (int i = 0; i < properties.Length; i += 2)
-            {
-                cre.Properties[properties[i]] = properties[i + 1];
-            }
             return cre;
         }
 
@@ -101,8 +97,7 @@ namespace ReportModuleLogic.Tests
         [Fact]
         public void J30_MouldSummary_PerGoodsForTheMonth_OrPerMouldOfOneGoods()
         {
-            ClientRequestEntity cre = new ClientRequestEntity();
-            cre.Properties["YYYYMM"] = "202603";
+            ClientRequestEntity cre = Request("YYYYMM", "202603");
             DataTable dt = Logic.GetRPT030113Data(cre, TestData.User).Data.Tables[0];
 
             Assert.Equal(new[] { "G100", "G200", "合计" }, dt.Rows.Cast<DataRow>().Select(r => (string)r["goodscode"]));

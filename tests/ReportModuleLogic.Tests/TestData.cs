@@ -30,10 +30,15 @@ namespace ReportModuleLogic.Tests
             return result.Data.Tables[table].Rows.Cast<DataRow>().ToArray();
         }
 
-        /// <summary>The one row of dt whose column holds value.</summary>
+        /// <summary>The one row whose column holds value.</summary>
+        public static DataRow Row(IEnumerable<DataRow> rows, string column, object value)
+        {
+            return Assert.Single(rows, r => Equals(r[column], value));
+        }
+
         public static DataRow Row(DataTable dt, string column, object value)
         {
-            return Assert.Single(dt.Rows.Cast<DataRow>(), r => Equals(r[column], value));
+            return Row(dt.Rows.Cast<DataRow>(), column, value);
         }
 
         /// <summary>A request holding the given key and value pairs.</summary>

@@ -37,11 +37,8 @@ namespace Brisalin.LANLEVO.PRD.Basics.DataAccess
 
         public DataTable GetSqlResultToDt(string sql, IDataParameter[] ps)
         {
+            // The statement's one table, unnamed, so that a caller may put several in one DataSet.
             DataSet ds = GetSqlResultToDs(sql, ps);
-            if (ds.Tables.Count == 0)
-            {
-                return null;
-            }
             DataTable dt = ds.Tables[0];
             ds.Tables.Remove(dt);
             dt.TableName = string.Empty;
