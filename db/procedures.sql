@@ -1060,10 +1060,11 @@ BEGIN
      ORDER BY gdd.groutinglinecode, gdd.groutingmouldcode;
 END $$;
 
--- Expected finished products: the pieces loaded on kiln cars into the account's kilns. A car is
--- expected out of its kiln one turnover interval (hours) after it went in. The in and out
--- ranges (inclusive), the kiln and the car-number range filter the cars. First cursor: the
--- kilns with their interval; second: per car and goods, the pieces expected.
+-- Expected finished products: the pieces (barcodes, each once) loaded on kiln cars into the
+-- account's kilns. A car load (its batch) is expected out of its kiln one turnover interval
+-- (hours) after it went in. The in and out ranges (inclusive), the kiln and the car-number range
+-- filter the loads. First cursor: the kilns with their interval; second: per load and goods, the
+-- pieces expected.
 CREATE PROCEDURE PRO_RPT_ExpectFinishedProduct(in_AccountID numeric, in_InTimeBegin timestamp,
   in_InTimeEnd timestamp, in_OutTimeBegin timestamp, in_OutTimeEnd timestamp, in_KilnID numeric,
   in_KilnCarNumBegin numeric, in_KilnCarNumEnd numeric, OUT out_KilnInfo refcursor, OUT out_Data refcursor)
@@ -1077,8 +1078,8 @@ BEGIN
      ORDER BY k.kilncode;
   OPEN out_Data FOR
     SELECT * FROM (
-      SELECT k.kilncode, kc.kilncarcode, kc.kilncarnum, g.goodscode, g.goodsname,
-             count(*) expectcount, min(pd.createtime) intime,
+      SELECT k.kilncode, kc.kilncarcode, kc.kilncarnum, pd.kilncarbatchno, g.goodscode, g.goodsname,
+             count(DISTINCT pd.barcode) expectcount, min(pd.createtime) intime,
              min(pd.createtime) + make_interval(hours => coalesce(k.turnoverinterval, 0)::int) outtime
         FROM tp_pm_productiondata pd
         JOIN tp_mst_kiln k ON k.kilnid = pd.kilnid
@@ -1090,7 +1091,7 @@ BEGIN
          AND (in_KilnCarNumEnd IS NULL OR kc.kilncarnum <= in_KilnCarNumEnd)
          AND (in_InTimeBegin IS NULL OR pd.createtime >= in_InTimeBegin)
          AND (in_InTimeEnd IS NULL OR pd.createtime <= in_InTimeEnd)
-       GROUP BY k.kilncode, kc.kilncarcode, kc.kilncarnum, g.goodscode, g.goodsname, k.turnoverinterval) t
+       GROUP BY k.kilncode, kc.kilncarcode, kc.kilncarnum, pd.kilncarbatchno, g.goodscode, g.goodsname, k.turnoverinterval) t
      WHERE (in_OutTimeBegin IS NULL OR t.outtime >= in_OutTimeBegin)
        AND (in_OutTimeEnd IS NULL OR t.outtime <= in_OutTimeEnd)
      ORDER BY t.kilncode, t.kilncarnum, t.goodscode;

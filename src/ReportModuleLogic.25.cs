@@ -25,7 +25,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
                 // '注浆'. Production rows are counted in the month they were created. Backed-out
                 // rows (valueflag '0') are counted again in the month of BACKOUTTIME. Every date
                 // filter is half-open (>= begin, < end). The goods type code is cut to its first 6
-                // characters and joined to account 1's type list, so "00100101" rolls up under
+                // characters and joined to the account's type list, so "00100101" rolls up under
                 // "001001". The grouping sets return detail rows, then a per-type subtotal, where
                 // t.procedureid is null and the name becomes '小计[...]'. Last comes one grand-total
                 // row, where the type name is null and becomes '总计'. Rollup rows show '--' as the
@@ -108,7 +108,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
                  ,pd.procedureid
                  ,to_char(pd.BACKOUTTIME, 'mm')) t
  inner join tp_mst_goodstype gt2
-    on gt2.accountid = 1
+    on gt2.accountid = :accountid
    and gt2.goodstypecode = substr(t.goodstypecode, 1, 6) --t.gtcode2
   left join tp_pc_procedure p
     on p.procedureid = t.procedureid

@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Linq;
 using Brisalin.LANLEVO.PRD.Basics.BaseResources.Constant;
+using Brisalin.LANLEVO.PRD.Service.DataModels;
 using Brisalin.LANLEVO.PRD.WCF.DataModels;
 using Brisalin.LANLEVO.PRD.WCF.DataModels.PMModule;
 using Xunit;
@@ -34,6 +35,11 @@ namespace ReportModuleLogic.Tests
             Assert.Equal(5m, Row(dt, "goodstypename", "小计[坐便器]")["msum"]);
             Assert.Equal(2m, Row(dt, "goodstypename", "小计[洗面器]")["msum"]);
             Assert.Equal(7m, Row(dt, "goodstypename", "总计")["msum"]);
+
+            // Another account's rows carry that account's own type names.
+            SUserInfo other = new SUserInfo { AccountID = 2, UserID = 1 };
+            dt = Logic.GetRPT030118Data(Request("DateBegin", new DateTime(2026, 1, 1), "DateEnd", new DateTime(2026, 4, 1)), other).Data.Tables[0];
+            Assert.Equal("坐便器(二厂)", Row(dt, "procedurename", "注浆")["goodstypename"]);
 
             result = Logic.GetRPT030118Data(Request("DateBegin", new DateTime(2025, 1, 1), "DateEnd", new DateTime(2025, 4, 1)), TestData.User);
             Assert.Equal(ServiceResultStatus.NoData, result.Status);
