@@ -1,4 +1,5 @@
--- The project's stored procedures (PRO_*), in PL/pgSQL for the stand-in server.
+-- The project's stored procedures (PRO_*), in PL/pgSQL for the stand-in server. As in Oracle,
+-- a grouping over no rows gives no total row (HAVING count(*) > 0).
 
 -- ============================================================================================
 -- src/ReportModuleLogic.cs
@@ -168,6 +169,7 @@ BEGIN
              round(sum(m.groutingnum) / count(*), 2) avggroutingnum
         FROM rpt_mould_use(in_AccountID, v_begin, v_end, in_GoodsTypeCode, in_GoodsCode, in_GoodsIDs, in_GoodsID) m
        GROUP BY GROUPING SETS ((m.goodsid, m.goodscode, m.goodsname), ())
+      HAVING count(*) > 0
        ORDER BY grouping(m.goodsid), m.goodscode;
   END IF;
 END $$;
@@ -198,6 +200,7 @@ BEGIN
        AND (in_GoodsID IS NULL OR sp.goodsid = in_GoodsID)
      GROUP BY GROUPING SETS ((p.displayno, p.procedureid, p.procedurename, g.goodsid, g.goodscode, g.goodsname),
                              (p.displayno, p.procedureid, p.procedurename), ())
+    HAVING count(*) > 0
      ORDER BY grouping(p.procedureid), p.displayno, grouping(g.goodsid), g.goodscode;
 END $$;
 
@@ -247,7 +250,8 @@ BEGIN
               LEFT JOIN tp_pc_procedure p ON p.procedureid = s.f
               LEFT JOIN tp_mst_tecdep td ON td.id = p.tecdepid
              GROUP BY GROUPING SETS ((td.displayno, td.id, td.name, g.goodsid, g.goodscode, g.goodsname),
-                                     (td.displayno, td.id, td.name), ())) t
+                                     (td.displayno, td.id, td.name), ())
+            HAVING count(*) > 0) t
       LEFT JOIN (SELECT gdd.goodsid, count(*) gc
                    FROM tp_pm_groutingdailydetail gdd
                   WHERE gdd.accountid = in_AccountID AND gdd.valueflag = 1 AND gdd.groutingflag = 1

@@ -72,13 +72,14 @@ namespace ReportModuleLogic.Tests
 
             dt.Rows[1]["name"] = "零售价2";
             dt.Rows[2].Delete();
-            dt.Rows.Add(null, "批发价", 4m, "1");
+            // A row added with no display number stores 0.
+            dt.Rows.Add(null, "批发价", null, "1");
             Logic.SetRPT01040501Data(new ClientRequestEntity { Data = grid }, TestData.User);
 
             dt = Logic.GetRPT01040501Data(new ClientRequestEntity(), TestData.User).Data.Tables[0];
             Assert.Equal(new[] { "出厂价", "零售价2", "批发价" }, dt.Rows.Cast<DataRow>().Select(r => (string)r["name"]));
-            Assert.Equal(5m, dt.Rows[2]["id"]);
-            Assert.Equal("批发价", Logic.GetRPT010405Data(March(), TestData.User).Data.Tables[0].Columns[7].ColumnName);
+            Assert.Equal(new object[] { 5m, 0m }, new[] { dt.Rows[2]["id"], dt.Rows[2]["displayno"] });
+            Assert.Equal("批发价", Logic.GetRPT010405Data(March(), TestData.User).Data.Tables[0].Columns[5].ColumnName);
         }
 
         [Fact]
@@ -109,6 +110,8 @@ namespace ReportModuleLogic.Tests
             cre.Properties["Type"] = 2;
             dt = Logic.GetRPT030113Data(cre, TestData.User).Data.Tables[0];
             Assert.Equal(new[] { "M001/L02-01/2", "M002/L01-02/2" }, dt.Rows.Cast<DataRow>().Select(r => r["mouldcode"] + "/" + r["groutingmouldcode"] + "/" + r["groutingnum"]));
+
+            Assert.Equal(ServiceResultStatus.NoData, Logic.GetRPT030113Data(Request("YYYYMM", "202603", "GoodsCode", "G9"), TestData.User).Status);
         }
 
         [Fact]
@@ -121,6 +124,8 @@ namespace ReportModuleLogic.Tests
             dt = Logic.GetRPT030114Data(March("ScrapTypes", "0", "GoodsIDs", "1,3"), TestData.User).Data.Tables[0];
             Assert.Equal(new[] { "修坯", "合计[修坯]", "总计" }, dt.Rows.Cast<DataRow>().Select(r => (string)r["procedurename"]));
             Assert.Equal(1m, dt.Rows[2]["scrapcount"]);
+
+            Assert.Equal(ServiceResultStatus.NoData, Logic.GetRPT030114Data(March("GoodsIDs", "9"), TestData.User).Status);
         }
 
         [Fact]
@@ -132,6 +137,7 @@ namespace ReportModuleLogic.Tests
             Assert.Equal(new object[] { "G100", 1.5m, 4m, 0.375m }, new[] { "goodscode", "d", "gc", "gcc" }.Select(c => row[c]));
             // Template 2 takes only the scrap reported at 修坯: S1 and S3.
             Assert.Equal(2m, Row(Logic.GetRPT030115Data(March("PTID", 2), TestData.User).Data.Tables[0], "tecdepname", "总计")["d"]);
+            Assert.Equal(ServiceResultStatus.NoData, Logic.GetRPT030115Data(March("PTID", 1, "GoodsCode", "G9"), TestData.User).Status);
 
             dt = Logic.GetRPT030115DData(March("PTID", 1, "GoodsID", "1"), TestData.User).Data.Tables[0];
             Assert.Equal(new[] { "B101", "B102", "B102", "B104" }, dt.Rows.Cast<DataRow>().Select(r => (string)r["barcode"]));

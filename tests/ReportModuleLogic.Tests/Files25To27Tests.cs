@@ -2,9 +2,11 @@ using System;
 using System.Data;
 using System.Linq;
 using Brisalin.LANLEVO.PRD.Basics.BaseResources.Constant;
+using Brisalin.LANLEVO.PRD.Basics.DataAccess;
 using Brisalin.LANLEVO.PRD.Service.DataModels;
 using Brisalin.LANLEVO.PRD.WCF.DataModels;
 using Brisalin.LANLEVO.PRD.WCF.DataModels.PMModule;
+using Npgsql;
 using Xunit;
 using static ReportModuleLogic.Tests.TestData;
 using Logic = Brisalin.LANLEVO.PRD.Service.ReportModuleLogic.ReportModuleLogic;
@@ -91,6 +93,32 @@ namespace ReportModuleLogic.Tests
             // Out by noon of 11 June: only the first car, which went in a day earlier.
             result = Logic.GetRPT040112Data(Request("OutTimeEnd", new DateTime(2026, 6, 11, 12, 0, 0)), TestData.User);
             Assert.Equal(new[] { "C01", "C01" }, result.Data.Tables[1].Rows.Cast<DataRow>().Select(r => (string)r["kilncarcode"]));
+        }
+
+        [Fact]
+        public void J48_J50_ReportsCloseTheirConnections_AfterCommitOrInTheCatch()
+        {
+            ClientRequestEntity j48 = Request("InTimeBegin", new DateTime(2026, 6, 1), "InTimeEnd", new DateTime(2026, 6, 30));
+            ClientRequestEntity j50 = Request("timebegin", new DateTime(2026, 4, 1), "timeend", new DateTime(2026, 5, 1));
+            // The first calls leave the pool its connection.
+            Logic.GetRPT040112Data(j48, TestData.User);
+            Logic.GetRPT040113Data(j50, TestData.User);
+            long before = Sessions();
+
+            Logic.GetRPT040112Data(j48, TestData.User);
+            Logic.GetRPT040113Data(j50, TestData.User);
+            Assert.Equal(before, Sessions());
+        }
+
+        // The sessions open on the database, besides the one that counts them.
+        private static long Sessions()
+        {
+            using (NpgsqlConnection conn = new NpgsqlConnection(DataManager.ConnectionString + ";Pooling=false"))
+            using (NpgsqlCommand cmd = new NpgsqlCommand("SELECT count(*) FROM pg_stat_activity WHERE datname = current_database() AND pid <> pg_backend_pid()", conn))
+            {
+                conn.Open();
+                return (long)cmd.ExecuteScalar();
+            }
         }
 
         [Fact]

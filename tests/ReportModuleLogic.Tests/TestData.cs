@@ -17,8 +17,8 @@ namespace ReportModuleLogic.Tests
     /// <summary>
     /// Loads seed data from tests/data into the stand-in database. A data file holds sections:
     /// a line "[table]", a line of column names, then one line of values per row, comma
-    /// separated; an empty value is NULL. Each load first ends the sessions that reports left
-    /// open (some keep their connection or transaction open by design), then empties every table.
+    /// separated; an empty value is NULL. Each load first ends the sessions still open on the
+    /// database, then empties every table.
     /// </summary>
     public static class TestData
     {

@@ -1,3 +1,4 @@
+using System;
 using System.Data;
 using Oracle.DataAccess.Client;
 
@@ -47,23 +48,43 @@ namespace Brisalin.LANLEVO.PRD.Basics.DataAccess
 
         public DataSet GetSqlResultToDs(string sql, IDataParameter[] ps)
         {
-            return Fill(CreateCommand(sql, ps, CommandType.Text));
+            return Run(() => Fill(CreateCommand(sql, ps, CommandType.Text)));
         }
 
         public string GetSqlResultToStr(string sql, IDataParameter[] ps)
         {
-            object value = CreateCommand(sql, ps, CommandType.Text).ExecuteScalar();
+            object value = Run(() => CreateCommand(sql, ps, CommandType.Text).ExecuteScalar());
             return value == null ? null : value.ToString();
         }
 
         public DataSet ExecStoredProcedure(string procName, IDataParameter[] ps)
         {
-            return Fill(CreateCommand(procName, ps, CommandType.StoredProcedure));
+            return Run(() => Fill(CreateCommand(procName, ps, CommandType.StoredProcedure)));
         }
 
         public int ExecuteNonQuery(string sql, IDataParameter[] ps)
         {
-            return CreateCommand(sql, ps, CommandType.Text).ExecuteNonQuery();
+            return Run(() => CreateCommand(sql, ps, CommandType.Text).ExecuteNonQuery());
+        }
+
+        /// <summary>
+        /// Runs a statement. A connection that was closed before it is closed again after, as the
+        /// client's data adapter does; one that the caller opened stays open.
+        /// </summary>
+        protected virtual T Run<T>(Func<T> statement)
+        {
+            bool wasClosed = connection.State != ConnectionState.Open;
+            try
+            {
+                return statement();
+            }
+            finally
+            {
+                if (wasClosed)
+                {
+                    Close();
+                }
+            }
         }
 
         private static DataSet Fill(OracleCommand command)

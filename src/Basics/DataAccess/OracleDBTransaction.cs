@@ -1,9 +1,11 @@
+using System;
 using Oracle.DataAccess.Client;
 
 namespace Brisalin.LANLEVO.PRD.Basics.DataAccess
 {
     /// <summary>
-    /// IDBTransaction on the Oracle client: the transaction begins when the connection opens.
+    /// IDBTransaction on the Oracle client: the transaction begins when the connection opens,
+    /// and Commit or Rollback ends it and closes the connection.
     /// </summary>
     internal class OracleDBTransaction : OracleDBConnection, IDBTransaction
     {
@@ -33,6 +35,11 @@ namespace Brisalin.LANLEVO.PRD.Basics.DataAccess
             }
         }
 
+        protected override T Run<T>(Func<T> statement)
+        {
+            return statement();
+        }
+
         public void Disconnect()
         {
             if (transaction != null)
@@ -48,6 +55,7 @@ namespace Brisalin.LANLEVO.PRD.Basics.DataAccess
             Open();
             transaction.Commit();
             transaction = null;
+            Close();
         }
 
         public void Rollback()
@@ -57,6 +65,7 @@ namespace Brisalin.LANLEVO.PRD.Basics.DataAccess
                 transaction.Rollback();
                 transaction = null;
             }
+            Close();
         }
     }
 }
