@@ -248,7 +248,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
                                           where kcbc.dataid = 1) glt
                                  on pdbc.kilncarbatchno = glt.kilncarbatchno
                                 and pdbc.barcode = glt.barcode
-                               left join (select distinct productiondataid, defectprocedureid
+                               left join (select productiondataid, min(defectprocedureid) defectprocedureid
                                            from tp_pm_defect def
                                           where def.valueflag = '1'";
             if (se.beginCreateTime != null)
@@ -257,7 +257,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
                 parameters.Add(new OracleParameter(":groutingDateStart", OracleDbType.Date, se.beginCreateTime.Value, ParameterDirection.Input));
             }
             str += @"
-                                            and def.AccountID = :AccountID) defect
+                                            and def.AccountID = :AccountID group by productiondataid) defect
                                  on defect.productiondataid = glt.productiondataid
                               group by pdbc.mouldcode) zl
                     on zl.mouldcode = gd.mouldcode

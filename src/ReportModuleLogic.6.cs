@@ -223,6 +223,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
                 ) ppcc
          inner join tp_pm_productiondata pdata
             on pdata.barcode = ppcc.barcode
+           and pdata.valueflag = '1'
            and ((pdata.modeltype <> 5) or (pdata.modeltype = 5 and pdata.SpecialRepairFlag = '0')) 
                                 and exists
                                     (select 1

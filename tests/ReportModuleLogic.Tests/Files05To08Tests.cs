@@ -68,6 +68,7 @@ namespace ReportModuleLogic.Tests
             Assert.Equal(13, dt.Rows.Count);
             DataRow casting = Row(dt, "procedurename", "总计[成型]");
             Assert.Equal(new[] { 5m, 4m, 1m, 0.8m }, new[] { "OutKilnCount", "GoodCount", "SubstandardCount", "GoodPercent" }.Select(c => (decimal)casting[c]));
+            // Q01's backed-out fettling scan of B1 credits no one.
             DataRow fettling = Row(dt, "procedurename", "总计[修坯]");
             Assert.Equal(new[] { 3m, 1m, 1m, 1m, 0.3333m }, new[] { "OutKilnCount", "GoodCount", "BadCount", "ReFireCount", "GoodPercent" }.Select(c => (decimal)fettling[c]));
             Assert.Equal(1m, Row(dt, "usercode", "U03")["ReFireCount"]);

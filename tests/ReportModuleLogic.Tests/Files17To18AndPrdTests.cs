@@ -37,14 +37,14 @@ namespace ReportModuleLogic.Tests
         {
             DataRow[] rows = Rows(Logic.GetRPT030106DData(TestData.User, new RPT030106_SE { HandOverProcedureID = 100 }));
 
-            Assert.Equal(new[] { "B1", "B1", "B2" }, rows.Select(r => (string)r["barcode"]));
+            Assert.Equal(new[] { "B1", "B2", "B1" }, rows.Select(r => (string)r["barcode"]));
             DataRow crack = rows.Single(r => (string)r["barcode"] == "B1" && (string)r["defectcode"] == "QX01");
             Assert.Equal(new[] { "QX01", "QX02" }, ((string)crack["alldefectcode"]).Split(',').OrderBy(c => c));
             Assert.Equal("赵六,钱七", crack["DefectStaffNames"]);
             Assert.Equal("U01,U02,U02,U03,U03,U01", crack["WorkUserCodes"]);
             Assert.Equal(1m, crack["undoflag"]);
-            Assert.Equal("变形[顶部]", rows[2]["bsqx"]);
-            Assert.Equal(0m, rows[2]["undoflag"]);
+            Assert.Equal("变形[顶部]", rows[1]["bsqx"]);
+            Assert.Equal(0m, rows[1]["undoflag"]);
         }
 
         [Fact]
@@ -97,6 +97,7 @@ namespace ReportModuleLogic.Tests
             Assert.Equal(new[] { "L01-01", "L01-02", "L02-01" }, rows.Select(r => (string)r["groutingmouldcode"]));
             Assert.Equal("U01,U03", rows[0]["usercode"]);
             Assert.Equal(new object[] { 11m, 2m, 0m }, new[] { rows[0]["groutingcount"], rows[0]["deliverpnum"], rows[0]["scrapnum"] });
+            // B1's defects come from two procedures; it counts once.
             Assert.Equal(new object[] { 2m, 1m, 1m }, new[] { rows[0]["OutKilnCount"], rows[0]["GoodCount"], rows[0]["BadCount"] });
             Assert.Equal(new object[] { 1m, 1m, 0m }, new[] { rows[1]["scrapnum"], rows[1]["SubstandardCount"], rows[1]["GoodCount"] });
             Assert.Equal(DBNull.Value, rows[2]["OutKilnCount"]);
