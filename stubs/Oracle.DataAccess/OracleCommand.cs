@@ -264,22 +264,6 @@ namespace Oracle.DataAccess.Client
 
         // Strings go untyped, so that the server converts them as Oracle would; "" is NULL, as in
         // Oracle; dates go as timestamps; numbers keep their type unless bound as a string type.
-        // A NULL keeps the type it was bound with, so that functions such as nvl resolve.
-        private static NpgsqlDbType NullType(OracleDbType type)
-        {
-            switch (type)
-            {
-                case OracleDbType.Date:
-                    return NpgsqlDbType.Timestamp;
-                case OracleDbType.Decimal:
-                case OracleDbType.Int32:
-                case OracleDbType.Int64:
-                    return NpgsqlDbType.Numeric;
-                default:
-                    return NpgsqlDbType.Unknown;
-            }
-        }
-
         private static NpgsqlParameter ToNpgsql(OracleParameter p)
         {
             object v = p.Value;
@@ -297,6 +281,22 @@ namespace Oracle.DataAccess.Client
                 return new NpgsqlParameter { Value = Convert.ToString(v, CultureInfo.InvariantCulture), NpgsqlDbType = NpgsqlDbType.Unknown };
             }
             return new NpgsqlParameter { Value = v };
+        }
+
+        // A NULL keeps the type it was bound with, so that functions such as nvl resolve.
+        private static NpgsqlDbType NullType(OracleDbType type)
+        {
+            switch (type)
+            {
+                case OracleDbType.Date:
+                    return NpgsqlDbType.Timestamp;
+                case OracleDbType.Decimal:
+                case OracleDbType.Int32:
+                case OracleDbType.Int64:
+                    return NpgsqlDbType.Numeric;
+                default:
+                    return NpgsqlDbType.Unknown;
+            }
         }
     }
 

@@ -35,6 +35,7 @@ namespace Brisalin.LANLEVO.PRD.Basics.DataAccess
             }
         }
 
+        // The statements stay on the transaction's connection until Commit or Rollback.
         protected override T Run<T>(Func<T> statement)
         {
             return statement();
@@ -42,12 +43,7 @@ namespace Brisalin.LANLEVO.PRD.Basics.DataAccess
 
         public void Disconnect()
         {
-            if (transaction != null)
-            {
-                transaction.Rollback();
-                transaction = null;
-            }
-            Close();
+            Rollback();
         }
 
         public void Commit()
