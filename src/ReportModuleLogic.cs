@@ -315,17 +315,17 @@ inner join TP_MST_logo on gdd.logoid=TP_MST_logo.logoid
                         sbSql.Append(" AND TP_PM_GroutingDailyDetail.CreateTime <= :GCTimeEnd");
                         parameterList.Add(new OracleParameter(":GCTimeEnd", OracleDbType.Date, se.GCTimeEnd.Value, ParameterDirection.Input));
                     }
-
-                    // Line-level visibility. The user needs a purview row of type 5 that names
-                    // this casting line, or PurviewID -1, which grants every line. This clause and
-                    // its :UserID parameter are appended last so the positional binding stays
-                    // aligned.
-                    sbSql.Append("    AND exists (Select 1  from TP_MST_UserPurview up " +
-                                "where up.PurviewType= 5 and up.UserID = :UserID " +
-                                "and (up.PurviewID = -1 or up.PurviewID= TP_PM_GroutingDailyDetail.GroutingLineID))");
-
-                    parameterList.Add(new OracleParameter(":UserID", OracleDbType.NVarchar2, user.UserID, ParameterDirection.Input));
                 }
+
+                // Line-level visibility. The user needs a purview row of type 5 that names
+                // this casting line, or PurviewID -1, which grants every line. This clause and
+                // its :UserID parameter are appended last so the positional binding stays
+                // aligned.
+                sbSql.Append("    AND exists (Select 1  from TP_MST_UserPurview up " +
+                            "where up.PurviewType= 5 and up.UserID = :UserID " +
+                            "and (up.PurviewID = -1 or up.PurviewID= TP_PM_GroutingDailyDetail.GroutingLineID))");
+
+                parameterList.Add(new OracleParameter(":UserID", OracleDbType.NVarchar2, user.UserID, ParameterDirection.Input));
 
                 // Newest casting date first, then line, batch and mould, so rows from one day and
                 // line stay grouped.

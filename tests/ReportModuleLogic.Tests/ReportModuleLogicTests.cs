@@ -29,6 +29,9 @@ namespace ReportModuleLogic.Tests
             Assert.Equal("商标B", dt.Rows[0]["LogoCodeName"]);
             Assert.Equal("停模", dt.Rows[0]["NoGroutingRreason"]);
             Assert.Equal("商标A[LA]", dt.Rows[1]["LogoCodeName"]);
+
+            dt = Logic.GetRPT010101SData(TestData.User, null).Data.Tables[0];
+            Assert.Equal(new[] { "L01-02", "L01-01" }, dt.Rows.Cast<DataRow>().Select(r => (string)r["GroutingMouldCode"]));
         }
 
         [Fact]
