@@ -372,8 +372,8 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
 
                         // The delivery window is the casting window moved by DateDifference days.
                         // For example, casting days D to D+6 with DateDifference 2 count
-                        // deliveries from D+2 to D+8. The delivery branch always references these
-                        // two parameters, so they are added alongside the casting range.
+                        // deliveries from D+2 to D+8. The delivery branch references these two
+                        // parameters whenever a date range is set, so they are added alongside it.
                         paramList.Add(new OracleParameter(":DeliverTimeStart", OracleDbType.Date, se.GroutingDateStart.Value.AddDays(se.DateDifference), ParameterDirection.Input));
                         paramList.Add(new OracleParameter(":DeliverTimeEnd", OracleDbType.Date, se.GroutingDateEnd.Value.AddDays(se.DateDifference), ParameterDirection.Input));
                     }
@@ -385,11 +385,11 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
                         paramList.Add(new OracleParameter(":groutingDateStart", OracleDbType.Date, se.GCTimeBegin.Value, ParameterDirection.Input));
                         paramList.Add(new OracleParameter(":groutingDateEnd", OracleDbType.Date, se.GCTimeEnd.Value, ParameterDirection.Input));
 
-                        // .Date drops the time of day here, so the delivery window starts and ends
-                        // at midnight, while the casting window above keeps the exact CreateTime
-                        // bounds.
+                        // .Date drops the time of day here, so the delivery window runs from
+                        // midnight of its first day to the end of its last day, while the casting
+                        // window above keeps the exact CreateTime bounds.
                         paramList.Add(new OracleParameter(":DeliverTimeStart", OracleDbType.Date, se.GCTimeBegin.Value.Date.AddDays(se.DateDifference), ParameterDirection.Input));
-                        paramList.Add(new OracleParameter(":DeliverTimeEnd", OracleDbType.Date, se.GCTimeEnd.Value.Date.AddDays(se.DateDifference), ParameterDirection.Input));
+                        paramList.Add(new OracleParameter(":DeliverTimeEnd", OracleDbType.Date, se.GCTimeEnd.Value.Date.AddDays(se.DateDifference + 1).AddSeconds(-1), ParameterDirection.Input));
                     }
                 }
                     
@@ -457,7 +457,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
                     // In monitor mode, rows are keyed by the monitor's user name, so totals and
                     // subtotals are per monitor instead of per worker code. The same choice must
                     // be made in both branches, or the union would mix the two keys.
-                    if (se.IsMonitor)
+                    if (se != null && se.IsMonitor)
                     {
                         sql = sql +
 @"               mu.username usercode,
@@ -514,7 +514,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
                  g.goodsspecification,
                  dd.dictionaryvalue GlazeType,
 ";
-                    if (se.IsMonitor)
+                    if (se != null && se.IsMonitor)
                     {
                         sql = sql +
 @"                 mu.username usercode,
@@ -543,9 +543,15 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
                     on dd.dictionaryid = g.GlazeTypeID
                  where gd.valueflag = '1'
                    and gd.accountid = :AccountID
-                   and gdd.DeliverTime >= :DeliverTimeStart  
+";
+                    // Like the casting branch, the delivery branch has no date filter when
+                    // neither date pair is given.
+                    if (sqlWhere != null)
+                    {
+                        sql = sql + @"                   and gdd.DeliverTime >= :DeliverTimeStart  
                    and gdd.DeliverTime <= :DeliverTimeEnd 
 ";
+                    }
                     sql = sql + strb.ToString();
                     // The inner query groups the detail rows first, so both union branches for the
                     // same worker, goods and line merge into one row before the grouping sets

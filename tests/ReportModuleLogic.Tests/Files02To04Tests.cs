@@ -163,6 +163,9 @@ namespace ReportModuleLogic.Tests
             Assert.Equal(4m, Row(rows, "usercode", "合计[U01]")["groutingnum"]);
             DataRow detail = Row(rows.Where(r => (string)r["goodscode"] == "G100").ToArray(), "usercode", "U01");
             Assert.Equal(new object[] { "L01", "3", "坐便器", "白釉", 3m, 1m }, new[] { "groutinglinecode", "mouldquantity", "goodstypename", "glazetype", "strippingnum", "delivernum" }.Select(c => detail[c]));
+
+            total = Row(Rows(Logic.GetRPT040101SData(TestData.User, null)), "usercode", "总计");
+            Assert.Equal(new object[] { 7m, 6m, 3m }, new[] { total["groutingnum"], total["strippingnum"], total["delivernum"] });
         }
 
         [Fact]
