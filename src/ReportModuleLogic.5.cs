@@ -351,8 +351,10 @@ select qdgroup.gid,
             if (se.CreateTimeStart.HasValue)
             {
                 sb_sql.Append("    AND pd.createtime >= :CreateTimeStart\n");
-                parameters.Add(new OracleParameter(":CreateTimeStart", OracleDbType.Date, se.CreateTimeStart.Value, System.Data.ParameterDirection.Input));
             }
+            // The grading and defect subqueries below always test :CreateTimeStart, so it is
+            // always bound; without a start date they take the records of any date.
+            parameters.Add(new OracleParameter(":CreateTimeStart", OracleDbType.Date, se.CreateTimeStart ?? DateTime.MinValue, System.Data.ParameterDirection.Input));
             if (se.CreateTimeEnd.HasValue)
             {
                 sb_sql.Append("    AND pd.createtime <= :CreateTimeEnd\n");

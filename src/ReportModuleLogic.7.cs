@@ -486,8 +486,10 @@ select qdgroup.gid,
             {
                 sb.Append(@"    AND pd.createtime >= :CreateTimeStart
 ");
-                parameters.Add(new OracleParameter(":CreateTimeStart", OracleDbType.Date, se.CreateTimeStart.Value, ParameterDirection.Input));
             }
+            // The grading subquery below always tests :CreateTimeStart, so it is always bound;
+            // without a start date it takes the grades of any date.
+            parameters.Add(new OracleParameter(":CreateTimeStart", OracleDbType.Date, se.CreateTimeStart ?? DateTime.MinValue, ParameterDirection.Input));
             if (se.CreateTimeEnd != null)
             {
                 // Unlike the pre-glazing query, the end bound here is inclusive.
