@@ -199,11 +199,11 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
          where pd.ValueFlag = '1'
            and pd.AccountID = :AccountID
 ";
-            // With ProductionFlag "1", model type 5 rows are kept when either IsPublicBody or
-            // SpecialRepairFlag is '0'. The detail list instead requires both to be '0'.
+            // With ProductionFlag "1", model type 5 rows are kept only when both IsPublicBody and
+            // SpecialRepairFlag are '0', as in the detail list.
             if (se.ProductionFlag == "1")
             {
-                sql += "    and ((pd.modeltype <> 5) or (pd.modeltype = 5 and (pd.IsPublicBody = '0' or pd.SpecialRepairFlag = '0'))) \n";
+                sql += "    and ((pd.modeltype <> 5) or (pd.modeltype = 5 and (pd.IsPublicBody = '0' and pd.SpecialRepairFlag = '0'))) \n";
             }
             if (!string.IsNullOrEmpty(se.GoodsIDS))
             {
@@ -349,10 +349,9 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
             }
             if (!string.IsNullOrEmpty(se.GoodsTypeIDS))
             {
-                // Unlike the summary's prefix match, this matches the code anywhere in the goods
-                // type code (position greater than 0). A short code can therefore also match types
-                // whose code only contains it.
-                sql += " AND instr(TP_MST_GOODSTYPE.GOODSTYPECode,:GoodsTypeIDS)>0 ";
+                // A prefix match on the goods type code, as in the summary: a code also selects
+                // the types below it.
+                sql += " AND instr(TP_MST_GOODSTYPE.GOODSTYPECode,:GoodsTypeIDS)=1 ";
                 parameters.Add(new OracleParameter(":GoodsTypeIDS", OracleDbType.NVarchar2, se.GoodsTypeIDS, ParameterDirection.Input));
             }
             if (!string.IsNullOrEmpty(se.ProductionLineIDS))

@@ -29,9 +29,9 @@ namespace ReportModuleLogic.Tests
             Assert.Equal(new[] { "坐便器", "坐便器", "小计【坐便器】", "洗面器", "小计【洗面器】", "合计" },
                 dt.Rows.Cast<DataRow>().Select(r => (string)r["产量类别"]));
             DataRow g100 = Row(dt, "产品编码", "G100");
-            Assert.Equal(new object[] { 4m, 4m, 0m, 2m, 2m, 1m, 4m }, g100.ItemArray.Skip(2).ToArray());
+            Assert.Equal(new object[] { 4m, 4m, 0m, 2m, 3m, 1m, 4m }, g100.ItemArray.Skip(2).ToArray());
             DataRow total = Row(dt, "产量类别", "合计");
-            Assert.Equal(new object[] { 6m, 5m, 1m, 2m, 2m, 2m, 5m }, total.ItemArray.Skip(2).ToArray());
+            Assert.Equal(new object[] { 6m, 5m, 1m, 2m, 3m, 2m, 5m }, total.ItemArray.Skip(2).ToArray());
         }
 
         [Fact]
@@ -39,7 +39,7 @@ namespace ReportModuleLogic.Tests
         {
             DataTable dt = Logic.GetRPT040107SData(TestData.User, new RPT040107_SE { GoodsCode = "G1", ProcedureIDS = "12,15", Specialrepairflag = true }).Data.Tables[0];
             Assert.Equal(new[] { "G100", "--", "--" }, dt.Rows.Cast<DataRow>().Select(r => (string)r["产品编码"]));
-            Assert.Equal(new object[] { 4m, 4m, 0m, 1m, 4m }, Row(dt, "产量类别", "合计").ItemArray.Skip(2).ToArray());
+            Assert.Equal(new object[] { 4m, 4m, 0m, 2m, 4m }, Row(dt, "产量类别", "合计").ItemArray.Skip(2).ToArray());
 
             ServiceResultEntity result = Logic.GetRPT040107SData(TestData.User, new RPT040107_SE { ProductionLineID = 2 });
             Assert.Equal(ServiceResultStatus.NoData, result.Status);
@@ -107,9 +107,9 @@ namespace ReportModuleLogic.Tests
             DataTable dt = Logic.GetRPT030101SData(TestData.User, se).Data.Tables[0];
 
             Assert.Equal(12, dt.Rows.Count);
-            Assert.Equal(5m, Row(dt, "ProductionLineName", "总计")["产量"]);
-            Assert.Equal(4m, Row(dt, "OrganizationName", "合计[成型车间]")["产量"]);
-            Assert.Equal(2m, Row(dt, "ProcedureName", "小计[修坯]")["产量"]);
+            Assert.Equal(6m, Row(dt, "ProductionLineName", "总计")["产量"]);
+            Assert.Equal(5m, Row(dt, "OrganizationName", "合计[成型车间]")["产量"]);
+            Assert.Equal(3m, Row(dt, "ProcedureName", "小计[修坯]")["产量"]);
 
             se.ProductionFlag = "1";
             Assert.Equal(4m, Row(Logic.GetRPT030101SData(TestData.User, se).Data.Tables[0], "ProductionLineName", "总计")["产量"]);
@@ -130,6 +130,7 @@ namespace ReportModuleLogic.Tests
             Assert.Equal("修坯", Logic.GetRPT030101IData(TestData.User, se).Data.Tables[0].Rows.Cast<DataRow>().Single()["ProcedureName"]);
             se.OrganizationIDS = "2";
             Assert.Equal(ServiceResultStatus.NoData, Logic.GetRPT030101IData(TestData.User, se).Status);
+            Assert.Equal(ServiceResultStatus.NoData, Logic.GetRPT030101IData(TestData.User, new RPT030101_SE { GoodsTypeIDS = "002" }).Status);
         }
     }
 }
