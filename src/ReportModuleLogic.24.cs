@@ -51,12 +51,13 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
                 StringBuilder sb2 = new StringBuilder();
 
                 // Each cursor row adds one matching entry to sb and to sb2. Keep both builders in
-                // the same loop so every outer alias d{id} has a matching inner column.
-                foreach (DataRow d in Dt.Tables[0].Rows)
+                // the same loop so every outer column d{id} has a matching inner column.
+                DataRowCollection departments = Dt.Tables[0].Rows;
+                foreach (DataRow d in departments)
                 {
-                    // This builds the outer column. For a row with id 7 and name N it appends `,
-                    // d7 AS "N"`, so the department name becomes the visible header.
-                    sb.AppendFormat(", d{0} AS \"{1}\"\n", d["id"], d["name"]); ;
+                    // This builds the outer column. For a row with id 7 it appends `, d7`; the
+                    // department name becomes its header after the query, never part of the SQL.
+                    sb.AppendFormat(", d{0}\n", d["id"]); ;
                     // This builds the inner column for the same row. It sums g.d only where td1.id
                     // equals that id. For id 7 it appends `, SUM(decode(td1.id, 7, g.d, 0)) d7`,
                     // which is 0 when nothing matches.
@@ -120,6 +121,10 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
                     new OracleParameter("in_datetimeend", OracleDbType.Date, cre.Properties["DateEnd"], ParameterDirection.Input)
                 };
                 Dt = conn.GetSqlResultToDs(sql, paramsT);
+                foreach (DataRow d in departments)
+                {
+                    Dt.Tables[0].Columns["d" + d["id"]].ColumnName = Convert.ToString(d["name"]);
+                }
                 // An empty summary still returns the DataSet, only with the error status set.
                 if (Dt == null || Dt.Tables.Count == 0 || Dt.Tables[0].Rows.Count == 0)
                 {

@@ -160,6 +160,10 @@ namespace ReportModuleLogic.Tests
             result = Logic.GetRPT030115SData(March("PTID", 1), new SUserInfo { AccountID = 2, UserID = 9, UserCode = "U09" });
             Assert.Equal(ServiceResultStatus.ServerLogicError, result.Status);
             Assert.Equal(8, result.Data.Tables[0].Columns.Count);
+
+            // A department name with double quotes still heads its column.
+            result = Logic.GetRPT030115SData(March("PTID", 1), new SUserInfo { AccountID = 3, UserID = 9, UserCode = "U09" });
+            Assert.Equal("\"检验\"部", result.Data.Tables[0].Columns[8].ColumnName);
         }
 
         [Fact]
