@@ -239,9 +239,8 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
             }
 
             // The grouping sets give the full detail key, then (Procedureid, Procedurename) for
-            // the per-step subtotal, then () for the grand total. The ORDER BY sits inside the
-            // subquery, so it does not fix the order of the grouped output.
-            sqlStr += @" order by pcp.displayno, TP_PM_ProductionData.Usercode, temp.Kilncode,tp_mst_goodstype.goodstypename,TP_PM_ProductionData.Goodscode ) pdata  GROUP BY GROUPING SETS((pdata.Procedureid, pdata.Procedurename, pdata.Userid, pdata.Usercode, pdata.Kilnid, pdata.Kilncode, pdata.goodstypename, pdata.Goodsid, pdata.Goodscode),(pdata.Procedureid, pdata.Procedurename),()) ) pdata";
+            // the per-step subtotal, then () for the grand total.
+            sqlStr += @" ) pdata  GROUP BY GROUPING SETS((pdata.Procedureid, pdata.Procedurename, pdata.Userid, pdata.Usercode, pdata.Kilnid, pdata.Kilncode, pdata.goodstypename, pdata.Goodsid, pdata.Goodscode),(pdata.Procedureid, pdata.Procedurename),()) ) pdata";
 
             return sqlStr;
         }

@@ -18,7 +18,6 @@ namespace Oracle.DataAccess.Client
             sql = RewriteGrandTotal(sql);
             sql = RewriteNumberKeyword(sql);
             sql = RewriteSubqueryAlias(sql);
-            sql = RewriteDistinctOrderBy(sql);
             sql = RewriteEmptyStringComparison(sql);
             return sql;
         }
