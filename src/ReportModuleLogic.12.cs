@@ -440,6 +440,9 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
                 parameters.Add(new OracleParameter(":productionLineId", OracleDbType.Int32,
                     se.ProductionLineID, ParameterDirection.Input));
             }
+            sqlStr += "    AND exists (Select 1  from TP_MST_UserPurview up where up.PurviewType= 7 and up.UserID = :UserID and (up.PurviewID = -1 or up.PurviewID=TP_PM_ProductionData.ProductionLineId))";
+            sqlStr += "     AND exists (Select 1  from TP_MST_UserPurview up where up.PurviewType= 9 and up.UserID = :UserID and (up.PurviewID=-1 or up.PurviewID=TP_PM_ProductionData.procedureid))";
+            parameters.Add(new OracleParameter(":UserID", OracleDbType.NVarchar2, user.UserID, ParameterDirection.Input));
 
             if (!string.IsNullOrEmpty(se.RptTProcedureIDS))
             {

@@ -82,6 +82,7 @@ namespace ReportModuleLogic.Tests
             se.KilnID = 2;
             Assert.Equal(1m, Row(Logic.GetRPT030103SData(TestData.User, se).Data.Tables[0], "Procedurename", "合计")["OutKilnCount"]);
 
+            // As in the summary, the 装窑 rows (outside the user's step purview) are not listed.
             DataTable i = Logic.GetRPT030103IData(TestData.User, new RPT030103_SE { RptProcedureID = 1, RptSProcedureID = 21 }).Data.Tables[0];
             Assert.Equal(new[] { "P001", "P002", "P003", "P001", "P002" }, i.Rows.Cast<DataRow>().Select(r => (string)r["Barcode"]));
             Assert.Equal("商标A[LA]", i.Rows[0]["LogoCodeName"]);
