@@ -90,7 +90,7 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
                               FROM TP_PM_ScrapResponsible t) sr
                     ON sr.scrapproductid = sp.scrapproductid
                   LEFT JOIN TP_PM_GroutingDailyDetail gdd
-                    ON rp.barcode = gdd.barcode
+                    ON sp.barcode = gdd.barcode
                   LEFT JOIN tp_pc_productionline pline
                     ON pline.productionlineid = sp.productionlineid
                   LEFT JOIN tp_pc_procedure zp

@@ -52,6 +52,11 @@ namespace ReportModuleLogic.Tests
 
             DataTable all = Logic.GetRPT030102IData(TestData.User, new RPT030102_SE()).Data.Tables[0];
             Assert.Equal(new[] { "B108", "B103", "B101", "B102" }, all.Rows.Cast<DataRow>().Select(r => (string)r["barcode"]));
+
+            // A delivery-time filter keeps the scrap without responsible procedure (B108), as the detail does.
+            se = new RPT030102_SE { DTimeStart = new DateTime(2026, 2, 1) };
+            Assert.Equal(2m, Row(Logic.GetRPT030102SData(TestData.User, se).Data.Tables[0], "zrprocedurename", "总计")["barcount"]);
+            Assert.Equal(2, Logic.GetRPT030102IData(TestData.User, se).Data.Tables[0].Rows.Count);
         }
 
         [Fact]
