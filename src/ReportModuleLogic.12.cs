@@ -239,9 +239,8 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
             }
 
             // The grouping sets give the full detail key, then (Procedureid, Procedurename) for
-            // the per-step subtotal, then () for the grand total. The ORDER BY sits inside the
-            // subquery, so it does not fix the order of the grouped output.
-            sqlStr += @" order by pcp.displayno, TP_PM_ProductionData.Usercode, temp.Kilncode,tp_mst_goodstype.goodstypename,TP_PM_ProductionData.Goodscode ) pdata  GROUP BY GROUPING SETS((pdata.Procedureid, pdata.Procedurename, pdata.Userid, pdata.Usercode, pdata.Kilnid, pdata.Kilncode, pdata.goodstypename, pdata.Goodsid, pdata.Goodscode),(pdata.Procedureid, pdata.Procedurename),()) ) pdata";
+            // the per-step subtotal, then () for the grand total.
+            sqlStr += @" ) pdata  GROUP BY GROUPING SETS((pdata.Procedureid, pdata.Procedurename, pdata.Userid, pdata.Usercode, pdata.Kilnid, pdata.Kilncode, pdata.goodstypename, pdata.Goodsid, pdata.Goodscode),(pdata.Procedureid, pdata.Procedurename),()) ) pdata";
 
             return sqlStr;
         }
@@ -441,6 +440,9 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
                 parameters.Add(new OracleParameter(":productionLineId", OracleDbType.Int32,
                     se.ProductionLineID, ParameterDirection.Input));
             }
+            sqlStr += "    AND exists (Select 1  from TP_MST_UserPurview up where up.PurviewType= 7 and up.UserID = :UserID and (up.PurviewID = -1 or up.PurviewID=TP_PM_ProductionData.ProductionLineId))";
+            sqlStr += "     AND exists (Select 1  from TP_MST_UserPurview up where up.PurviewType= 9 and up.UserID = :UserID and (up.PurviewID=-1 or up.PurviewID=TP_PM_ProductionData.procedureid))";
+            parameters.Add(new OracleParameter(":UserID", OracleDbType.NVarchar2, user.UserID, ParameterDirection.Input));
 
             if (!string.IsNullOrEmpty(se.RptTProcedureIDS))
             {
