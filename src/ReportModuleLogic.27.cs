@@ -52,10 +52,9 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
                 ParameterList.Add(new OracleParameter(":AccountID", OracleDbType.Int32, user.AccountID, ParameterDirection.Input));
                 if (orderEntity.UndoTimeStart.HasValue)
                 {
-                    // Only the start value decides whether the range is applied; if the end is
-                    // null the bound is null, BETWEEN is never true, and no rows come back. Both
-                    // bounds are inclusive.
-                    sql += " AND F.CREATETIME BETWEEN :UndoTimeStart AND :UndoTimeEnd \n";
+                    // Only the start value decides whether the range is applied; a missing end
+                    // sets no upper bound. Both bounds are inclusive.
+                    sql += " AND F.CREATETIME BETWEEN :UndoTimeStart AND NVL(:UndoTimeEnd, F.CREATETIME) \n";
                     ParameterList.Add(new OracleParameter(":UndoTimeStart", OracleDbType.Date, orderEntity.UndoTimeStart, ParameterDirection.Input));
                     ParameterList.Add(new OracleParameter(":UndoTimeEnd", OracleDbType.Date, orderEntity.UndoTimeEnd, ParameterDirection.Input));
                 }
@@ -148,8 +147,8 @@ namespace Brisalin.LANLEVO.PRD.Service.ReportModuleLogic
                 if (orderEntity.UndoTimeStart.HasValue)
                 {
                     // Same range rule as the summary query: the start decides whether the filter
-                    // applies, and a missing end yields no rows.
-                    sql += " AND F.CREATETIME BETWEEN :UndoTimeStart AND :UndoTimeEnd \n";
+                    // applies, and a missing end sets no upper bound.
+                    sql += " AND F.CREATETIME BETWEEN :UndoTimeStart AND NVL(:UndoTimeEnd, F.CREATETIME) \n";
                     ParameterList.Add(new OracleParameter(":UndoTimeStart", OracleDbType.Date, orderEntity.UndoTimeStart, ParameterDirection.Input));
                     ParameterList.Add(new OracleParameter(":UndoTimeEnd", OracleDbType.Date, orderEntity.UndoTimeEnd, ParameterDirection.Input));
                 }

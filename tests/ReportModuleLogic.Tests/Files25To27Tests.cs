@@ -178,6 +178,12 @@ namespace ReportModuleLogic.Tests
             dt = Logic.GetF_RPT_030117SearchDetailSData(new SearchFinishedProductEntity { GoodsModel = "G1" }, TestData.User).Data.Tables[0];
             Assert.Equal(new[] { "MC100W1T0001", "OL2" }, dt.Rows.Cast<DataRow>().Select(r => (string)r["FINISHEDBARCODE"]).OrderBy(x => x));
 
+            // A start without an end sets no upper bound.
+            se = new SearchFinishedProductEntity { UndoTimeStart = new DateTime(2026, 3, 21) };
+            dt = Logic.GetF_RPT_030117SearchTotalData(se, TestData.User).Data.Tables[0];
+            Assert.Equal(new[] { "2026-03-21/G200/1", "小计[2026-03-21]/--/1", "合计/--/1" }, dt.Rows.Cast<DataRow>().Select(r => r["CREATETIME"] + "/" + r["GOODSMODEL"] + "/" + r["GOODSCOUNT"]));
+            Assert.Equal("G200", Assert.Single(Logic.GetF_RPT_030117SearchDetailSData(se, TestData.User).Data.Tables[0].Rows.Cast<DataRow>())["GOODSCODE"]);
+
             ServiceResultEntity result = Logic.GetF_RPT_030117SearchDetailSData(new SearchFinishedProductEntity { GoodsModel = "G9" }, TestData.User);
             Assert.Equal(ServiceResultStatus.NoData, result.Status);
         }
